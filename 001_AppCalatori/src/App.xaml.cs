@@ -1,0 +1,71 @@
+using AppCalatori.Helpers;
+using AppCalatori.Main;
+using System;
+using System.IO;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AppCalatori
+{
+    public partial class App : Application
+    {
+
+        #region Public Static Variables
+        /// <summary>
+        /// Read it through databaseLocal, which creates it when still null.
+        /// </summary>
+        public static DataBase dbLocal;
+        #endregion
+
+        #region Constructors
+        public App()
+        {
+            try
+            {
+                // The licence is registered before InitializeComponent so that Syncfusion controls
+                // created afterwards find it registered.
+                Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
+
+                InitializeComponent();
+
+                // Wrapping the splash page in a NavigationPage lets the following pages be pushed
+                // onto its stack.
+                MainPage = new NavigationPage(new SplashPage(false));
+            }
+            catch (Exception)
+            {
+            }
+        }
+        #endregion
+
+        #region Database Local
+        public static DataBase databaseLocal
+        {
+            get
+            {
+                if (dbLocal == null)
+                {
+                    // Created only on first access; later reads return this same instance, and the
+                    // file sits in the per-user LocalApplicationData folder.
+                    dbLocal = new DataBase(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalatoriSmart.db"));
+                }
+                return dbLocal;
+            }
+        }
+        #endregion
+
+        #region Override Methods
+        protected override void OnStart()
+        {
+        }
+
+        protected override void OnSleep()
+        {
+        }
+
+        protected override void OnResume()
+        {
+        }
+        #endregion
+    }
+}
