@@ -1,10 +1,13 @@
 using AppCalatori.Helpers;
 using AppCalatori.Main;
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace AppCalatori
 {
     public partial class App : Application
@@ -27,6 +30,11 @@ namespace AppCalatori
                 Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
 
                 InitializeComponent();
+
+                // Number and date formatting on this thread follow Romanian conventions.
+                // CurrentUICulture is left unchanged.
+                CultureInfo culture = new CultureInfo("ro-RO");
+                Thread.CurrentThread.CurrentCulture = culture;
 
                 // Wrapping the splash page in a NavigationPage lets the following pages be pushed
                 // onto its stack.

@@ -7,13 +7,13 @@ namespace AppCalatori.Helpers
 {
     class APIAlritec
     {
-        static string linkREST = "http://203.0.113.10:52773/csp/dm/rest/";
+        static string linkREST = Constants.AdresaServer("http://203.0.113.10:52773/csp/dm/rest/");
         public static ServerResult MethodGet(string strClass, string strParams)
         {
             ServerResult result = new ServerResult();
             try
             {
-                string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";
+                string url = Constants.AdresaServer("http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID");
                 if (!string.IsNullOrEmpty(strParams))
                 {
                     url = url + "&" + strParams;
@@ -45,7 +45,7 @@ namespace AppCalatori.Helpers
             ServerResult result = new ServerResult();
             try
             {
-                string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";
+                string url = Constants.AdresaServer("http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID");
                 if (!string.IsNullOrEmpty(strParams))
                 {
                     url = url + "&" + strParams;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace AppCalatori.Helpers
@@ -75,6 +76,120 @@ namespace AppCalatori.Helpers
     {
         public int IDSofer { get; set; }
         public string NumeSofer { get; set; }
+    }
+
+    public class TariColetarie
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int Id { get; set; }
+        public string Denumire { get; set; }
+    }
+
+    public class JudeteColetarie
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int ID { get; set; }
+        public int IDTara { get; set; }
+        public string Denumire { get; set; }
+    }
+
+    public class LocalitatiColetarie
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int ID { get; set; }
+        public int IDTara { get; set; }
+        public int? IDJudet { get; set; }
+        public string Localitate { get; set; }
+    }
+
+    public class AutoColetarie
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int IDAuto { get; set; }
+        public string NrInmatriculare { get; set; }
+    }
+
+    public class SoferColetarie
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int IDSofer { get; set; }
+        public string NumeSofer { get; set; }
+    }
+
+    public class FirmaColet
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int ID { get; set; }
+        public string Denumire { get; set; }
+    }
+
+    public class DateColete
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int IDServer { get; set; }
+        public bool IsIntrare { get; set; }
+        public string CodBare { get; set; }
+        public DateTime DataOra { get; set; }
+        public int IDTara { get; set; }
+        public string Tara { get; set; }
+        public int IDLocalitate { get; set; }
+        public string Localitate { get; set; }
+        public int IDAuto { get; set; }
+        public string Masina { get; set; }
+        public int IDSofer { get; set; }
+        public string Sofer { get; set; }
+        public int IDOperator { get; set; }
+        public string OperatorDenumire { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string Culoare { get; set; }
+    }
+
+    public class SaveAddColet
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int ID { get; set; }
+        public string GUID { get; set; }
+        public DateTime CreateDate { get; set; }
+        public string Barcode { get; set; }
+        //Expeditor
+        public string Nume { get; set; }
+        public string Telefon { get; set; }
+        public int TaraID { get; set; }
+        public string Tara { get; set; }
+        public int JudetID { get; set; }
+        public string Judet { get; set; }
+        public int OrasID { get; set; }
+        public string Oras { get; set; }
+        public string Adresa { get; set; }
+        //Destinatar
+        public string NumeDestinatar { get; set; }
+        public string TelefonDestinatar { get; set; }
+        public int TaraDestinatarID { get; set; }
+        public string TaraDestinatar { get; set; }
+        public int JudetDestinatarID { get; set; }
+        public string JudetDestinatar { get; set; }
+        public int OrasDestinatarID { get; set; }
+        public string OrasDestinatar { get; set; }
+        public string AdresaDestinatar { get; set; }
+        //Bunuri
+        public string Continut { get; set; }
+        public double Bucati { get; set; }
+        public double Greutate { get; set; }
+        public string TextGreutate { get; set; }
+        public string Tip { get; set; }
+        public string Moneda { get; set; }
+        public int FirmaID { get; set; }
+        public string Firma { get; set; }
+        public double Suma { get; set; }
     }
     #endregion
 }

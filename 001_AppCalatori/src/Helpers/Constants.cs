@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace AppCalatori.Helpers
 {
@@ -65,5 +66,28 @@ namespace AppCalatori.Helpers
         /// until something assigns it again.
         /// </summary>
         public static DateTime SelectedDateTime = DateTime.UtcNow;
+
+        /// <summary>
+        /// The APPCALATORI_SERVER setting (for example "http://127.0.0.1:5080;https://127.0.0.1:5443")
+        /// points every server address at another machine: the entry with the address's scheme
+        /// replaces its scheme, host and port, and the path and query stay. Without the setting the
+        /// address is returned as written.
+        /// </summary>
+        public static string AdresaServer(string adresa)
+        {
+            var setare = Environment.GetEnvironmentVariable("APPCALATORI_SERVER");
+            if (string.IsNullOrEmpty(setare))
+            {
+                return adresa;
+            }
+            var schema = adresa.Substring(0, adresa.IndexOf("://"));
+            var server = setare.Split(';').Select(rs => rs.Trim().TrimEnd('/')).FirstOrDefault(rs => rs.StartsWith(schema + "://"));
+            if (server == null)
+            {
+                return adresa;
+            }
+            var cale = adresa.IndexOf('/', schema.Length + 3);
+            return server + (cale < 0 ? "/" : adresa.Substring(cale));
+        }
     }
 }

@@ -135,7 +135,7 @@ namespace AppCalatori.Helpers
         {
             try
             {
-                string endPoint = "https://booking.example/csp/booking/webServices.WebAPI.interface.cls";
+                string endPoint = Constants.AdresaServer("https://booking.example/csp/booking/webServices.WebAPI.interface.cls");
                 var endpoint = new EndpointAddress(endPoint);
                 var binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                 {

@@ -220,4 +220,42 @@ namespace AppCalatori.Helpers
         public string Descriere { get; set; }
         public float Procent { get; set; }
     }
+
+    public class FoaieParcurs
+    {
+        [SQLite.AutoIncrement, SQLite.PrimaryKey]
+        public int IDMobile { get; set; }
+        public int ServerID { get; set; }
+        public string NrFP { get; set; }
+        public string Masina { get; set; }
+        public string Traseu { get; set; }
+        public DateTime DataFP { get; set; }
+        public DateTime Dtain { get; set; }
+        public int UserId { get; set; }
+        public int CNTCalatori { get; set; }
+        public int CNTSoferi { get; set; }
+        public bool Server { get; set; }
+        public string Culoare { get; set; }
+        public string Timestamp { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string Localitate { get; set; }
+    }
+
+    public class Linie
+    {
+        public long ID { get; set; }
+        public string Code { get; set; }
+        public string Description { get; set; }
+        public DateTime DepartureTime { get; set; }
+        public string StartDate { get; set; }
+        public string EndDate { get; set; }
+        public string Schedule { get; set; }
+    }
+
+    public class ProgressCreator
+    {
+        public int Actual { get; set; }
+        public int Max { get; set; }
+    }
 }

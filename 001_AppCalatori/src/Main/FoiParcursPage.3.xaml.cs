@@ -5,9 +5,7 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using AppCalatori.Modele;
 using AppCalatori.Helpers.Controlers;
-using AppCalatori.Main.List;
 using AppCalatori.Resx;
 using Syncfusion.XForms.Buttons;
 

@@ -1,22 +1,13 @@
-using AppCalatori.Database.Classes;
-using Syncfusion.XForms.PopupLayout;
 using Syncfusion.DataSource;
 using AppCalatori.Resx;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SdkApi.Core.DataContracts;
 using Syncfusion.XForms.ComboBox;
-using AppCalatori.Database.ConnectionLayer.Liceu;
 using Syncfusion.XForms.Buttons;
-using SdkApi.Core.DBModel;
-using AppCalatori.Main.Controls;
-using AppCalatori.Database.ConnectionLayer;
 
 namespace AppCalatori.Main
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    
     public partial class FoiParcursPage : ContentPage
     {
         /// <summary>
@@ -64,19 +55,6 @@ namespace AppCalatori.Main
             grid.Children.Add(label);
 
             return grid;
-        }
-
-        /// <summary>
-        /// Page resources win over application resources; returns null when neither holds the key,
-        /// which leaves the button unstyled. A non-Style value under the key throws on the cast.
-        /// </summary>
-        private Style FindStyle(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (Style)value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var appValue))
-                return (Style)appValue;
-            return null;
         }
     }
 }

@@ -6,7 +6,6 @@ using AppCalatori.Helpers;
 using AppCalatori.Resx;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using SdkApi.Core.Printer;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
@@ -24,6 +23,8 @@ namespace AppCalatori.Main
             try
             {
                 InitializeComponent();
+                listFoiParcurs.LeftSwipeTemplate = CreateDriverTemplate();
+                listFoiParcurs.RightSwipeTemplate = new DataTemplate(LoadTravellerTemplate);
                 // The page title shows the logged-in user name followed by the app version in
                 // brackets.
                 this.Title = Constants.UserData.UserName + " (" + DependencyService.Get<IFileHelper>().GetVersion() + ")";

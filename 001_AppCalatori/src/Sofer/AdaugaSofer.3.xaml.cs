@@ -1,8 +1,4 @@
 using AppCalatori.Helpers;
-using AppCalatori.Ro;
-using AppCalatori.Sinc;
-using AppCalatori.Views;
-using BarcodeScanner.Mobile;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
 using System;
@@ -20,7 +16,7 @@ namespace AppCalatori.Sofer
         /// exist, else a driver's name with elapsed driving time. Any exception is swallowed,
         /// leaving the title unchanged.
         /// </summary>
-        private async Task hello() {
+        private async Task ShowTime() {
 
 
             try

@@ -87,7 +87,7 @@ namespace AppCalatori.Sofer
             }
         }
 
-        private sealed partial class t
+        private sealed partial class s
         {
             internal object[] parentValues;
             internal AdaugaSofer root;

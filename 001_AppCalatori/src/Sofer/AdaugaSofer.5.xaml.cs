@@ -1,5 +1,3 @@
-using AppCalatori.Domain.Exceptions;
-using AppCalatori.Services;
 using AppCalatori.Resx;
 using AppCalatori.Sofer;
 using Syncfusion.XForms.Buttons;
@@ -8,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AppCalatori.Sofer
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdaugaSofer : ContentPage
     {
         public AdaugaSofer()

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using AppCalatori.Model;
 using AppCalatori.Resx;
 using AppCalatori.Helpers.Controlers;
 using Acr.UserDialogs;
@@ -9,7 +8,6 @@ using Syncfusion.XForms.Border;
 
 namespace AppCalatori.Sofer
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdaugaSofer : ContentPage
     {
         private object LoadSoferTemplate()

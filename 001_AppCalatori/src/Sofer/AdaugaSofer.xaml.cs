@@ -16,6 +16,9 @@ namespace AppCalatori.Sofer
         public AdaugaSofer(FoaieParcurs fParcurs)
         {
             InitializeComponent();
+            listSoferi.ItemTemplate = new DataTemplate(LoadSoferTemplate);
+            listSoferi.LeftSwipeTemplate = SablonButoaneCursa();
+            listSoferi.RightSwipeTemplate = new DataTemplate(new s { root = this }.LoadDataTemplate);
             foiParcurs = fParcurs;
             Title = Resx.AppResources.Travellers + ": " +foiParcurs.NrFP ;
         }

@@ -1,5 +1,4 @@
 using AppCalatori.Resx;
-using AppCalatori.Singleton;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Border;
 using Xamarin.Essentials;
@@ -8,20 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace AppCalatori.Coletarie.Adauga
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListColeteAdaugate : ContentPage
     {
-        public ListColeteAdaugate()
-        {
-            // The XAML must load before BindingContext is set, so its bindings attach to the
-            // model.
-            InitializeComponent();
-
-            ColetaModel coleta = new ColetaModel();
-
-            BindingContext = coleta;
-        }
-
         /// <summary>
         /// Builds one list card. Every binding path is resolved against the item shown in that
         /// card, so each path must match a property name on the item type.
