@@ -1,9 +1,11 @@
 using AppCalatori.Helpers;
 using AppCalatori.Main;
+using AppCalatori.Resx;
 using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Syncfusion.Licensing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -21,6 +23,9 @@ namespace AppCalatori
         #endregion
 
         #region Constructors
+        /// <summary>
+        /// Culture is set after the XAML resources load, and only for the current thread.
+        /// </summary>
         public App()
         {
             try

@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using System.ServiceModel;
 using AppCalatori.Helpers;
 using AppCalatori.Resx;
+using SdkApi.Core;
 
 namespace AppCalatori.Calator
 {
@@ -96,7 +97,7 @@ namespace AppCalatori.Calator
             if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
                 Localitati orasPlecare = (Localitati)cmbOrasPlecare.SelectedItem, orasSosire = (Localitati)cmbOrasSosire.SelectedItem;
-                EndpointAddress address = new EndpointAddress(Constants.AdresaServer("https://booking.example/csp/booking/webServices.WebAPI.interface.cls"));
+                EndpointAddress address = new EndpointAddress("https://booking.example/csp/booking/webServices.WebAPI.interface.cls");
                 // Transport security means HTTPS; buffer and message limits are raised to the
                 // maximum so a long line list is not rejected for size. Each phase of the call
                 // times out after 30 seconds.

@@ -8,6 +8,7 @@ using Plugin.Connectivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SdkApi.Core;
 
 namespace AppCalatori.Calator
 {
@@ -172,7 +173,7 @@ namespace AppCalatori.Calator
 
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        EndpointAddress endpoint = new EndpointAddress(Helpers.Constants.AdresaServer("https://booking.example/csp/app/webServices.WebAPI.interface.cls"));
+                        EndpointAddress endpoint = new EndpointAddress("https://booking.example/csp/app/webServices.WebAPI.interface.cls");
                         BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                         binding.Name = "basicHttpBinding";
                         binding.MaxBufferSize = 2147483647;

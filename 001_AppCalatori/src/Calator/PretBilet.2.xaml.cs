@@ -1,5 +1,4 @@
 using AppCalatori.Calator;
-using AppCalatori.Helpers.Connectivity;
 using AppCalatori.Helpers.Controlers;
 using AppCalatori.Resx;
 using RestSharp;
@@ -13,6 +12,16 @@ namespace AppCalatori.Calator
 {
     public partial class PretBilet : ContentPage
     {
+        private Label lblPlecare, lblTaraPlecare, lblOrasPlecare, lblCoatchStationPlecare, lblDataPlecare, lblTimePlecare;
+        private Label lblSosire, lblTaraSosire, lblOrasSosire, lblCoatchStationSosire, lblDataSosire, lblTimeSosire;
+        private SfBorder datePlecare, dateSosire;
+        private BorderlessDatePicker datePicker;
+        private SfAutoComplete cmbReducere;
+        private SfSegmentedControl segmentControl;
+        private Label lblPret;
+        private Grid pretData;
+        private SfButton btnRenunta, btnNext;
+
         /// <summary>
         /// Builds the page in code; every field wired here must exist before the date, discount or
         /// segment handlers run.

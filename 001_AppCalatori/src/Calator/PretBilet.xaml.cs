@@ -9,6 +9,7 @@ using Syncfusion.SfAutoComplete.XForms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SdkApi.Core;
 
 namespace AppCalatori.Calator
 {
@@ -174,7 +175,7 @@ namespace AppCalatori.Calator
 						// Old discounts are removed before fetching so that a failed request does
 						// not leave choices from another date or trip type.
 						cmbReducere.Clear ();
-						var ep = new System.ServiceModel.EndpointAddress (Constants.AdresaServer("https://booking.example/csp/booking/webServices.WebAPI.interface.cls"));
+						var ep = new System.ServiceModel.EndpointAddress ("https://booking.example/csp/booking/webServices.WebAPI.interface.cls");
 						var b = new System.ServiceModel.BasicHttpBinding (System.ServiceModel.BasicHttpSecurityMode.Transport) {
 							Name = "basicHttpBinding",
 							MaxBufferSize = int.MaxValue,

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AppCalatori.Coletarie
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdaugaColet : ContentPage
     {
         /// <summary>

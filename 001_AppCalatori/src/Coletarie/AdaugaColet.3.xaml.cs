@@ -1,4 +1,3 @@
-using AppCalatori.Coletarie.Dialog;
 using AppCalatori.Resx;
 using AppCalatori.Services;
 using AppCalatori.ServicesInterface;

@@ -1,6 +1,6 @@
 using AppCalatori.Resx;
 using AppCalatori.Helpers;
-using AppCalatori.Views;
+using AppCalatori.ServicesInterface;
 using System;
 using System.Collections.Generic;
 using System.Linq;

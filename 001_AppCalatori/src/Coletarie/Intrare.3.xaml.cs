@@ -10,7 +10,6 @@ namespace AppCalatori.Coletarie
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Intrare : ContentPage
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace AppCalatori.Coletarie
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Intrare : ContentPage
     {
         public Intrare()

@@ -8,6 +8,8 @@ using Newtonsoft.Json;
 using AppCalatori.Scan;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 
 namespace AppCalatori.Coletarie
 {

@@ -7,17 +7,22 @@ namespace AppCalatori.Helpers
 {
     class APIAlritec
     {
-        static string linkREST = Constants.AdresaServer("http://203.0.113.10:52773/csp/dm/rest/");
+        static string linkREST = "http://203.0.113.10:52773/csp/dm/rest/";
+        static APIAlritec()
+        {
+            linkREST = Constants.AdresaServer(linkREST);
+        }
         public static ServerResult MethodGet(string strClass, string strParams)
         {
             ServerResult result = new ServerResult();
             try
             {
-                string url = Constants.AdresaServer("http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID");
+                string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";
                 if (!string.IsNullOrEmpty(strParams))
                 {
                     url = url + "&" + strParams;
                 }
+                url = Constants.AdresaServer(url);
 
                 var client = new RestClient(url);
                 var request = new RestRequest(Method.GET);
@@ -40,16 +45,21 @@ namespace AppCalatori.Helpers
                 return result;
             }
         }
+        public static ServerResult MethodGet(string strClass)
+        {
+            return MethodGet(strClass, null);
+        }
         public static ServerResult MethodPost(string strClass, string strParams)
         {
             ServerResult result = new ServerResult();
             try
             {
-                string url = Constants.AdresaServer("http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID");
+                string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";
                 if (!string.IsNullOrEmpty(strParams))
                 {
                     url = url + "&" + strParams;
                 }
+                url = Constants.AdresaServer(url);
 
                 var client = new RestClient(url);
                 var request = new RestRequest(Method.POST);

@@ -10,6 +10,7 @@ using Plugin.Geolocator;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Syncfusion.SfAutoComplete.XForms;
+using SdkApi.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Zebra.Sdk.Comm;
@@ -135,7 +136,7 @@ namespace AppCalatori.Helpers
         {
             try
             {
-                string endPoint = Constants.AdresaServer("https://booking.example/csp/booking/webServices.WebAPI.interface.cls");
+                string endPoint = "https://booking.example/csp/booking/webServices.WebAPI.interface.cls";
                 var endpoint = new EndpointAddress(endPoint);
                 var binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                 {

@@ -16,11 +16,11 @@ namespace AppCalatori.Helpers
             {
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    RestClient client = new RestClient(Constants.AdresaServer("http://mobile-gateway.example:52773/csp/dm/Mobile.MainClass.cls?IRISUsername=<username>&IRISPassword=<password>"));
+                    RestClient client = new RestClient("http://mobile-gateway.example:52773/csp/dm/Mobile.MainClass.cls?IRISUsername=<username>&IRISPassword=<password>");
                     RestRequest Request = new RestRequest(Method.GET);
                     client.Execute(Request);
 
-                    RestClient clientcm = new RestClient(Constants.AdresaServer("http://mobile-gateway.example:52773/csp/dm/Mobile.MainClass.cls?soap_method=CM&UserName=xxx&Password=yyy") +
+                    RestClient clientcm = new RestClient("http://mobile-gateway.example:52773/csp/dm/Mobile.MainClass.cls?soap_method=CM&UserName=xxx&Password=yyy" +
                         "&strClass=" + Uri.EscapeDataString(strClass ?? string.Empty) +
                         "&strMethod=" + Uri.EscapeDataString(strMethod ?? string.Empty) +
                         "&propp=" + Uri.EscapeDataString(strParams ?? string.Empty));

@@ -5,6 +5,7 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Application = Xamarin.Forms.Application;
 using AppCalatori.Helpers.Controlers;
 using AppCalatori.Resx;
 using Syncfusion.XForms.Buttons;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AppCalatori.Helpers;
-using AppCalatori.Models.RestModels;
 using AppCalatori.Resx;
 using GoogleVisionBarCodeScanner;
 using Syncfusion.ListView.XForms;

@@ -10,6 +10,10 @@ namespace AppCalatori.Coletarie.Adauga
 {
     public partial class ListColeteAdaugate : ContentPage
     {
+        private SfListView listData;
+        private DatePicker datePicker;
+        private Entry entryComanda;
+
         /// <summary>
         /// Builds the page in code: a search header in grid row 0 above the parcel list in row 1.
         /// </summary>
@@ -113,7 +117,7 @@ namespace AppCalatori.Coletarie.Adauga
                 Color = Color.White,
                 Size = 30
             };
-            addLayout.Children.Add(addButton);
+            addLayout.Children.Add(addButton, (Constraint)null);
             listGrid.Children.Add(addLayout);
             mainGrid.Children.Add(listGrid);
 

@@ -24,7 +24,7 @@ namespace SdkApi.Core {
         }
         
         public interfaceSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(binding, remoteAddress) {
+                base(binding, new System.ServiceModel.EndpointAddress(AppCalatori.Helpers.Constants.AdresaServer(remoteAddress.Uri.AbsoluteUri))) {
         }
         
         public string cancelTicket(

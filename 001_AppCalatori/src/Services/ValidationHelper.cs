@@ -1,9 +1,10 @@
 using System.Text.RegularExpressions;
-using AppCalatori.Helpers;
+using AppCalatori.Services;
+using AppCalatori.ServicesInterface;
 using Xamarin.Forms;
 
 [assembly: Dependency(typeof(ValidationHelper))]
-namespace AppCalatori.Helpers
+namespace AppCalatori.Services
 {
     class ValidationHelper : IValidationHelper
     {

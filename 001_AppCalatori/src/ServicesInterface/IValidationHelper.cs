@@ -1,4 +1,4 @@
-namespace AppCalatori.Helpers
+namespace AppCalatori.ServicesInterface
 {
     /// <summary>
     /// Each check answers "Empty", "Invalid" or "Valid"; callers reject only the first two.
