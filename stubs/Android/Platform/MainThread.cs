@@ -12,6 +12,10 @@ namespace Xamarin.Forms.Platform.Android
     {
         static MainThread s_current;
 
+        // Set while a timer tick runs; flows (with the execution context) into the work the tick starts, so
+        // what that work posts back counts as timer work too.
+        static readonly AsyncLocal<bool> s_timerWork = new AsyncLocal<bool>();
+
         readonly object _lock = new object();
         readonly Queue<(SendOrPostCallback Callback, object State, bool FromTimer)> _queue =
             new Queue<(SendOrPostCallback, object, bool)>();
@@ -37,7 +41,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Post(Action action) => Instance.Post(_ => action(), null);
 
-        /// <summary>Work that a timer sends: run like any other, but it doesn't count as the app reacting.</summary>
+        /// <summary>
+        /// Work that a timer sends: run like any other, but neither it nor what it posts in turn counts as
+        /// the app reacting to a command.
+        /// </summary>
         public void PostTimer(Action action) => Enqueue(_ => action(), null, true);
 
         /// <summary>Async void methods started on the main thread and not finished yet.</summary>
@@ -91,7 +98,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (_lock)
             {
-                _queue.Enqueue((d, state, fromTimer));
+                _queue.Enqueue((d, state, fromTimer || s_timerWork.Value));
                 Monitor.PulseAll(_lock);
             }
         }
@@ -115,8 +122,21 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 item = _queue.Dequeue();
             }
-            item.Callback(item.State);
-            return item.FromTimer;
+            if (!item.FromTimer)
+            {
+                item.Callback(item.State);
+                return false;
+            }
+            s_timerWork.Value = true;
+            try
+            {
+                item.Callback(item.State);
+            }
+            finally
+            {
+                s_timerWork.Value = false;
+            }
+            return true;
         }
     }
 }
