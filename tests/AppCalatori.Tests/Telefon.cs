@@ -34,7 +34,7 @@ namespace AppCalatori.Tests
         public static async Task<Telefon> Porneste()
         {
             var folder = Path.Combine(Path.GetTempPath(), "telefon-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(Path.Combine(folder, "date"));
             return new Telefon(await ServerHost.StartAsync(Adrese), folder);
         }
 
@@ -69,6 +69,10 @@ namespace AppCalatori.Tests
             }
             return iesire.Result;
         }
+
+        /// <summary>The app's local store on this phone, as the app left it.</summary>
+        public AppCalatori.Helpers.DataBase BazaDeDate() =>
+            new AppCalatori.Helpers.DataBase(Path.Combine(Folder, "date", "CalatoriSmart.db"));
 
         /// <summary>What the printer of this address received (its spool file), or "" when nothing.</summary>
         public string Imprimanta(string adresa = "AC:3F:A4:11:22:33")

@@ -1,0 +1,51 @@
+using System.Threading.Tasks;
+using Xunit;
+
+namespace AppCalatori.Tests
+{
+    public class LoginTests
+    {
+        [Fact]
+        public async Task LogareCalatori_DescarcaStatiileSiDeschideFoileDeParcurs()
+        {
+            await using var telefon = await Telefon.Porneste();
+
+            var ecran = telefon.Ruleaza("type entryUsercode maria", "type entryPassword bilet2024", "tap @LoginClicked");
+
+            Assert.StartsWith("== FoiParcursPage: Maria Ionescu", Telefon.UltimulEcran(ecran));
+            // The splash downloaded the stations of every country over the booking service.
+            var statii = await telefon.BazaDeDate().GetLocalitati();
+            Assert.Contains(statii, rs => rs.Country == "Spania" && rs.City == "Madrid");
+            // A second start with the saved user logs in by itself.
+            var aDouaOara = telefon.Ruleaza();
+            Assert.StartsWith("== FoiParcursPage: Maria Ionescu", aDouaOara.TrimStart());
+        }
+
+        [Fact]
+        public async Task LogareColetarie_IncarcaListeleSiDeschideMeniul()
+        {
+            await using var telefon = await Telefon.Porneste();
+
+            var ecran = telefon.Ruleaza("pick cmbTip 1", "type entryUsercode george", "type entryPassword colet2024", "tap @LoginClicked",
+                "tap @LogOut");
+
+            Assert.Contains("== MenuColetarie", ecran);
+            Assert.Contains("lblNume: Label \"GEORGE POPA", ecran);
+            // Logging out forgets the saved user: the next start shows the login page.
+            Assert.StartsWith("== LoginPage", Telefon.UltimulEcran(ecran));
+            Assert.StartsWith("== LoginPage", telefon.Ruleaza().TrimStart());
+        }
+
+        [Fact]
+        public async Task ParolaGresita_ArataEroareaDeLogare()
+        {
+            await using var telefon = await Telefon.Porneste();
+
+            var ecran = telefon.Ruleaza("type entryUsercode maria", "type entryPassword gresita", "tap @LoginClicked");
+
+            var ultimul = Telefon.UltimulEcran(ecran);
+            Assert.StartsWith("== LoginPage", ultimul);
+            Assert.Contains("Eroare la autentificare.", ultimul);
+        }
+    }
+}
