@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Server;
 using Xunit;
@@ -17,17 +19,18 @@ namespace AppCalatori.Tests
     /// </summary>
     public sealed class Telefon : IAsyncDisposable
     {
-        const string Adrese = "http://127.0.0.1:5180;https://127.0.0.1:5543";
         static readonly string Radacina = GasesteRadacina();
 
         readonly ServerHost server;
+        readonly string adrese;
         public string Folder { get; }
         public Store Date => server.Store;
         public string Bluetooth { get; set; } = "ZEBRA ZQ520=AC:3F:A4:11:22:33";
 
-        Telefon(ServerHost server, string folder)
+        Telefon(ServerHost server, string adrese, string folder)
         {
             this.server = server;
+            this.adrese = adrese;
             Folder = folder;
         }
 
@@ -35,7 +38,8 @@ namespace AppCalatori.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "telefon-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "date"));
-            return new Telefon(await ServerHost.StartAsync(Adrese), folder);
+            var adrese = "http://127.0.0.1:" + PortLiber() + ";https://127.0.0.1:" + PortLiber();
+            return new Telefon(await ServerHost.StartAsync(adrese), adrese, folder);
         }
 
         public string Ruleaza(params string[] comenzi)
@@ -50,7 +54,7 @@ namespace AppCalatori.Tests
             };
             start.Environment["HOME"] = Folder;
             start.Environment["XDG_DATA_HOME"] = Path.Combine(Folder, "date");
-            start.Environment["APPCALATORI_SERVER"] = Adrese;
+            start.Environment["APPCALATORI_SERVER"] = adrese;
             start.Environment["APPCALATORI_SPOOL"] = Path.Combine(Folder, "spool");
             start.Environment["APPCALATORI_BT"] = Bluetooth;
             start.Environment["SSL_CERT_FILE"] = Path.Combine(Radacina, "stubs", "Server", "localhost.pem");
@@ -92,6 +96,15 @@ namespace AppCalatori.Tests
         {
             await server.DisposeAsync();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        static int PortLiber()
+        {
+            var ascultator = new TcpListener(IPAddress.Loopback, 0);
+            ascultator.Start();
+            var port = ((IPEndPoint)ascultator.LocalEndpoint).Port;
+            ascultator.Stop();
+            return port;
         }
 
         static string Configuratie() => new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
