@@ -281,8 +281,8 @@ namespace AppCalatori.Calator
                         // Removes the two pages under this one before popping it, so the screen
                         // returns three levels back; this runs even when the service answered null
                         // or with an error.
-                        Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                        Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
+                        Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                        Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                         await Navigation.PopAsync();
                     }
                     else

@@ -232,9 +232,9 @@ namespace AppCalatori.Calator
 								lblOrasSosire.Text = rate.Element ("route").Element ("arrival").Element ("city").Value;
 
 								// float.Parse uses the current culture, so the decimal separator
-								// in the amount must match the device culture.
-								pretInitial = float.Parse (rate.Element ("route").Element ("totalRate").Element ("amount").Value);
-								pretCalculat = float.Parse (rate.Element ("route").Element ("totalRate").Element ("amount").Value);
+								// would follow the device; the service's dot is read as invariant.
+								pretInitial = float.Parse (rate.Element ("route").Element ("totalRate").Element ("amount").Value, System.Globalization.CultureInfo.InvariantCulture);
+								pretCalculat = pretInitial;
 								lblPret.Text = rate.Element ("route").Element ("totalRate").Element ("amount").Value + " " + rate.Element ("route").Element ("totalRate").Element ("currency").Value;
 								currencyName = rate.Element ("route").Element ("totalRate").Element ("currency").Value;
 								lblDataPlecare.Text = rate.Element ("route").Element ("departure").Element ("departureDate").Value;
@@ -270,7 +270,7 @@ namespace AppCalatori.Calator
 										// The rate element name carries the route's position, so
 										// the second route reads legRate1, the third legRate2, and
 										// so on.
-										final.amount = float.Parse (element.Element ("legRate" + k.ToString ()).Element ("amount").Value);
+										final.amount = float.Parse (element.Element ("legRate" + k.ToString ()).Element ("amount").Value, System.Globalization.CultureInfo.InvariantCulture);
 										if (!dusIntors) {
 											final.DusIntors = 0;
 										} else {

@@ -109,7 +109,7 @@ namespace AppCalatori.Calator
             try
             {
                 await FunctionHelper.GetLocationData();
-                if (Constants.LocationGeolocator.Longitude > 0)
+                if (Constants.LocationGeolocator.Longitude == 0)
                     {
                         await DisplayAlert(AppResources.Error, AppResources.CannotSabeStatusNoLocation, "Ok");
                         return false;
@@ -289,7 +289,7 @@ namespace AppCalatori.Calator
         {
             try
             {
-                if (Constants.LocationGeolocator.Longitude > 0)
+                if (Constants.LocationGeolocator.Longitude == 0)
                 {
                     await DisplayAlert(AppResources.Error, AppResources.CannotSabeStatusNoLocation, "Ok");
                     return;
@@ -321,7 +321,7 @@ namespace AppCalatori.Calator
                 }
                 else
                 {
-                    Calatori debarcareDB = await App.databaseLocal.GetCalatoriByCode(resultServer.Bilet, resultServer.NrFP);
+                    Calatori debarcareDB = await App.databaseLocal.GetCalatoriByCode(resultServer.NrFP, resultServer.Bilet);
                     if (debarcareDB != null)
                     {
                         debarcareDB.Debarcat = true;
@@ -354,7 +354,7 @@ namespace AppCalatori.Calator
                     return;
                 }
 
-                var calatorInDB = await App.databaseLocal.GetCalatoriByCode(swipedCalatori.Bilet, swipedCalatori.FPP);
+                var calatorInDB = await App.databaseLocal.GetCalatoriByCode(swipedCalatori.FPP, swipedCalatori.Bilet);
                 if(calatorInDB != null)
                 {
                     await App.databaseLocal.DeleteCalatori(swipedCalatori);

@@ -50,6 +50,7 @@ namespace AppCalatori.Coletarie
                     lblTitle.Text = AppResources.Output + " (" + DependencyService.Get<IFileHelper>().GetVersion() + ")";
                 }
                 BindCombo();
+                listCodeScanned.ItemTemplate = CreateItemTemplate();
                 // Starts an empty shared collection for this page's session. The print button
                 // reads it and OnAppearing rebinds the list to it.
                 Constants.ObservableCollectionDateColete = new ObservableCollection<DateColete>();
@@ -81,13 +82,13 @@ namespace AppCalatori.Coletarie
                             // record the same object.
                             GenerareDate();
                             Constants.DateIntrare.CodBare = barcod;
-                            await SendServer(Constants.DateIntrare);
+                            await TrimiteDateColet(Constants.DateIntrare);
                         }
                     }
                     else
                     {
                         Constants.DateIntrare.CodBare = Constants.BarcodeScanned.BarcodeResult;
-                        await SendServer(Constants.DateIntrare);
+                        await TrimiteDateColet(Constants.DateIntrare);
                         Constants.DateIntrare = new DateColete();
                     }
                     Constants.BarcodeScanned = new ParametriiBarCodeScan();
@@ -294,7 +295,7 @@ namespace AppCalatori.Coletarie
                 GenerareDate();
                 Constants.DateIntrare.CodBare = entryBarcode.Text;
 
-                await SendServer(Constants.DateIntrare);
+                await TrimiteDateColet(Constants.DateIntrare);
 
                 // Cleared after sending so the object just saved is not changed by the next
                 // record.
@@ -379,7 +380,7 @@ namespace AppCalatori.Coletarie
                 foreach (var item in dateColeteLista)
                 {
                     string parameter = "idauto=" + item.IDAuto.ToString() + "&dataeveniment=" + item.DataOra.ToString("yyyy-MM-dd HH:mm:ss") + "&idoperator=" + item.IDOperator.ToString() + "&idlocalitate=" + item.IDLocalitate.ToString() + "&idsofer=" + item.IDSofer.ToString() + "&codbara=" + EncodeParameter(item.CodBare) + "&username=" + EncodeParameter(item.Username) + "&password=" + EncodeParameter(item.Password);
-                    ServerResult rs = APIAlritec.MethodPost("intrare", parameter);
+                    ServerResult rs = APIAlritec.MethodPost(isIntrare ? "intrare" : "iesire", parameter);
                     if (rs.IsError == false || !string.IsNullOrEmpty(rs.Result))
                     {
                         try

@@ -142,6 +142,12 @@ namespace AppCalatori.Coletarie
                             + "&codbara=" + Uri.EscapeDataString(detail.Code ?? string.Empty);
                         ServerResult call = new ServerResult();
                         call = APIAlritec.MethodPost("predare", data);
+                        if (call.IsError)
+                        {
+                            // No answer: this code and the ones after it stay on the phone, unsent, for the next try.
+                            await DisplayAlert(AppResources.Error, AppResources.SendServerErrorDataLocal, "OK");
+                            break;
+                        }
                         // A reply containing "eroare" is treated as an error object; any other
                         // reply marks the row sent.
                         if (call.Result.Contains("eroare"))

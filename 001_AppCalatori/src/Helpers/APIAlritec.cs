@@ -15,6 +15,8 @@ namespace AppCalatori.Helpers
         public static ServerResult MethodGet(string strClass, string strParams)
         {
             ServerResult result = new ServerResult();
+            // A call counts as failed (Result null) until the server answers it.
+            result.IsError = true;
             try
             {
                 string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";
@@ -52,6 +54,8 @@ namespace AppCalatori.Helpers
         public static ServerResult MethodPost(string strClass, string strParams)
         {
             ServerResult result = new ServerResult();
+            // A call counts as failed (Result null) until the server answers it.
+            result.IsError = true;
             try
             {
                 string url = "http://www.travel-service.example/api/" + strClass + "?appid=YOUR_APP_ID";

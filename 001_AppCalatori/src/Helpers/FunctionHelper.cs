@@ -188,6 +188,8 @@ namespace AppCalatori.Helpers
                                         createLocatie.IDMobile = localLocal.IDMobile;
                                     }
                                 }
+                                // A station downloaded again replaces its earlier entry in the list.
+                                Constants.ListLocalitati.RemoveAll(rs => rs.LocalitateID == createLocatie.LocalitateID);
                                 Constants.ListLocalitati.Add(createLocatie);
                                 await App.dbLocal.SaveLocalitati(createLocatie);
                             }

@@ -190,7 +190,7 @@ namespace AppCalatori.Main
                 await App.databaseLocal.DeleteAllSoferi();
                 await App.databaseLocal.DeleteAllCondus();
                 await App.databaseLocal.DeleteAllCalatori();
-                DependencyService.Get<IFileHelper>().DeleteLocalFilePath(DependencyService.Get<IFileHelper>().GetLocalFilePath("CalatoriSmart.db"));
+                DependencyService.Get<IFileHelper>().DeleteLocalFilePath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalatoriSmart.db"));
                 DependencyService.Get<IFileHelper>().CloseApp();
             }
             catch
@@ -244,7 +244,7 @@ namespace AppCalatori.Main
         async void ManualFP(System.Object sender, System.EventArgs e)
         {
             var result = await DisplayPromptAsync(AppResources.Roadmap, "Exemplu:  1.2.4850/SB-11-PBX", "OK", "Cancel", initialValue: "");            
-            if (string.IsNullOrEmpty(result))
+            if (result == null)
             {
                 return;
             }
@@ -361,6 +361,9 @@ namespace AppCalatori.Main
         {
             try
             {
+                // A scan this page could not read (malformed code) stays set; the drivers page
+                // must not take it for a driver's CNP.
+                Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 await Navigation.PushAsync(new AdaugaSofer(swipedFoaie));
             }
             catch
@@ -402,6 +405,8 @@ namespace AppCalatori.Main
                 }
                 else if (isTransport == AppResources.ScanTicket)
                 {
+                    // Nor may the tickets page take it for a ticket.
+                    Constants.BarcodeScanned = new ParametriiBarCodeScan();
                     await Navigation.PushAsync(new Calator.ScaneazaBilet(swipedFoaie));
                 }
             }
@@ -446,7 +451,7 @@ namespace AppCalatori.Main
                 var dataFoi = await App.dbLocal.GetFoaieParcurs();
                 foreach (var oneData in dataFoi)
                 {
-                    if (oneData.ServerID > 0)
+                    if (oneData.ServerID == 0)
                     {
                         var existaServer = APIAlritec.ExistaFP(oneData.NrFP);
                         if (existaServer != null)
@@ -516,6 +521,9 @@ namespace AppCalatori.Main
                     }
 
                 }
+                // The list shows the sheets as the server answered (colour, route).
+                Constants.foiObservableCollection = await App.databaseLocal.GetFoaieParcurs();
+                listFoiParcurs.ItemsSource = Constants.foiObservableCollection;
             }
             catch
             {

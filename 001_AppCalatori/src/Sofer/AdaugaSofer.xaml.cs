@@ -34,6 +34,8 @@ namespace AppCalatori.Sofer
                 {
                     await CheckSofer(Constants.BarcodeScanned.BarcodeResult);
                     Constants.BarcodeScanned = new ParametriiBarCodeScan();
+                    // The list loaded above may have been read before the scanned driver was saved.
+                    BindListview();
                 }
                       
             }

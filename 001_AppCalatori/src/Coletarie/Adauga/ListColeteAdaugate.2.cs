@@ -78,11 +78,14 @@ namespace AppCalatori.Coletarie.Adauga
             listData.AutoFitMode = AutoFitMode.Height;
             listData.ItemSpacing = new Thickness(2d);
 
-            var rightSwipeTemplate = CreatePrintTemplate();
+            var rightSwipeLoader = new RightSwipeTemplateLoader { root = this };
+            var rightSwipeTemplate = new DataTemplate(rightSwipeLoader.LoadDataTemplate);
+            rightSwipeLoader.parentValues = new object[] { rightSwipeTemplate, listData, listGrid, mainGrid, mainLayout, this };
             listData.RightSwipeTemplate = rightSwipeTemplate;
 
-            var itemLoader = new ColetaTemplate();
+            var itemLoader = new ItemTemplateLoader { root = this };
             var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
+            itemLoader.parentValues = new object[] { itemTemplate, listData, listGrid, mainGrid, mainLayout, this };
             listData.ItemTemplate = itemTemplate;
 
             listGrid.Children.Add(listData);

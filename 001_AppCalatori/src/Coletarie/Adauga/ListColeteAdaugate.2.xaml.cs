@@ -13,8 +13,11 @@ namespace AppCalatori.Coletarie.Adauga
         /// Builds one list card. Every binding path is resolved against the item shown in that
         /// card, so each path must match a property name on the item type.
         /// </summary>
-        private sealed class ColetaTemplate
+        private sealed class ItemTemplateLoader
         {
+            internal object[] parentValues;
+            internal ListColeteAdaugate root;
+
             private static readonly Color SenderColor = Color.FromHex("#42C2FF");
             private static readonly Color RecipientColor = Color.FromHex("#006778");
             private static readonly Color ParcelColor = Color.FromHex("#8E3200");

@@ -400,6 +400,11 @@ namespace AppCalatori.Coletarie.Adauga
             else
             {
                 var contacts = obj as SaveAddColet;
+                // County and town are optional: a parcel without them is searched by its other fields.
+                contacts.Judet = contacts.Judet ?? string.Empty;
+                contacts.JudetDestinatar = contacts.JudetDestinatar ?? string.Empty;
+                contacts.Oras = contacts.Oras ?? string.Empty;
+                contacts.OrasDestinatar = contacts.OrasDestinatar ?? string.Empty;
                 if ((contacts.ID.ToString().ToLower().Contains((entryComanda.Text.ToLower()))
                     || (contacts.GUID.ToString().ToLower().Contains((entryComanda.Text.ToLower())))
                     || (contacts.Nume.ToString().ToLower().Contains(entryComanda.Text.ToLower()))

@@ -6,6 +6,17 @@ namespace AppCalatori.Coletarie.Adauga
 {
     public partial class ListColeteAdaugate
     {
+        private sealed class RightSwipeTemplateLoader
+        {
+            internal object[] parentValues;
+            internal ListColeteAdaugate root;
+
+            /// <summary>
+            /// The swipe view of one row: the cell that CreatePrintTemplate builds.
+            /// </summary>
+            internal object LoadDataTemplate() => root.CreatePrintTemplate().CreateContent();
+        }
+
         /// <summary>
         /// Builds the two-button print cell: row 0 holds the icon buttons, row 1 their captions,
         /// column 0 for the report and column 1 for the receipt.
