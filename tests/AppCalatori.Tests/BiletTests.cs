@@ -125,6 +125,7 @@ namespace AppCalatori.Tests
             Assert.Contains("\"106,25 EUR\"", tspl);
             Assert.Contains("\"pentru cursa 1.2.4850\"", tspl);
             Assert.Contains("\"TOTAL - 106,25EUR\"", tspl);
+            Assert.Contains("\"Operator: Maria Ionescu\"", tspl);
         }
 
         [Fact]

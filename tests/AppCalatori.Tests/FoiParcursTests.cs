@@ -21,6 +21,8 @@ namespace AppCalatori.Tests
             var ecran = telefon.Ruleaza(Logat("tap @ScaneazaFP", "tap @FlashlisghtClicked", "tap @SwitchCamera",
                 "scan FP|1.2.4850|SB-11-PBX"));
 
+            // The toolbar's torch and camera switch act on the camera.
+            Assert.Contains("cameraScanner: CameraView scanning, torch on, camera front", ecran);
             var ultimul = Telefon.UltimulEcran(ecran);
             Assert.StartsWith("== FoiParcursPage", ultimul);
             Assert.Contains("[0] 1.2.4850 | SB-11-PBX | 0 | Calatori | Brasov - Madrid", ultimul);

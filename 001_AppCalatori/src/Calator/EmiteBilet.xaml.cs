@@ -311,7 +311,7 @@ namespace AppCalatori.Calator
                 }
                 else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                 {
-                    if (! DependencyService.Get<IFileHelper>().CreateBiletBTSPP(swipedBilet, null, Constants.BluetoothDevicesData.Address))
+                    if (! DependencyService.Get<IFileHelper>().CreateBiletBTSPP(swipedBilet, Constants.UserData.UserName, Constants.BluetoothDevicesData.Address))
                     {
                         await DisplayAlert(Resx.AppResources.Error, Resx.AppResources.DataProcessingError, "Ok");
                     }

@@ -97,7 +97,9 @@ namespace Xamarin.Forms.Platform.Android
             switch (element)
             {
                 case SfTextInputLayout layout:
-                    return layout.HasError ? $" error \"{layout.ErrorText}\"" : "";
+                    if (layout.HasError)
+                        return $" error \"{layout.ErrorText}\"";
+                    return layout.ShowHelperText && !string.IsNullOrEmpty(layout.HelperText) ? $" helper \"{layout.HelperText}\"" : "";
                 case SfNumericUpDown numeric:
                     return numeric.Value == null ? "" : " " + Convert.ToString(numeric.Value, CultureInfo.InvariantCulture);
                 case SfListView list:
@@ -106,7 +108,8 @@ namespace Xamarin.Forms.Platform.Android
                         count++;
                     return count == 1 ? " 1 item" : $" {count} items";
                 case CameraView camera:
-                    return camera.IsScanning ? " scanning" : " not scanning";
+                    return (camera.IsScanning ? " scanning" : " not scanning") + (camera.TorchOn ? ", torch on" : ", torch off")
+                        + ", camera " + camera.CameraFacing.ToString().ToLowerInvariant();
                 default:
                     return null;
             }
