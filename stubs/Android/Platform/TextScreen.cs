@@ -14,8 +14,7 @@ using Xamarin.Forms.Internals;
 namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
-    /// The text screen. <c>FormsAppCompatActivity.LoadApplication</c> runs it on standard input and output;
-    /// a test runs the same screen with <see cref="Run(Func{Application}, TextReader, TextWriter)"/>.
+    /// The text screen. <c>FormsAppCompatActivity.LoadApplication</c> runs it on standard input and output.
     /// </summary>
     public sealed partial class TextScreen
     {
@@ -43,18 +42,6 @@ namespace Xamarin.Forms.Platform.Android
             _input = input;
             _output = output;
             _echo = echo;
-        }
-
-        /// <summary>
-        /// Creates the application on the calling thread (after <see cref="Forms.Init"/>, which this calls
-        /// when the calling thread isn't the main thread yet) and runs the text screen on it until
-        /// <c>quit</c> or the end of <paramref name="input"/>. For tests: each run starts a fresh main-thread queue.
-        /// </summary>
-        public static void Run(Func<Application> createApplication, TextReader input, TextWriter output)
-        {
-            if (!MainThread.IsMainThread)
-                Forms.Init(Forms.Context ?? new global::Android.App.Activity(), new global::Android.OS.Bundle());
-            Run(createApplication(), input, output);
         }
 
         /// <summary>
