@@ -686,7 +686,7 @@ namespace AppCalatori.Droid
                 currentPosition += 25;
                 bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"2\", 0,1,1, \"Bucati: " + total[1].ToString() + " Greutate: " + total[0].ToString() + "\"\r\n");
                 currentPosition += 25;
-                bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"2\", 0,1,1, \"" + total[3].ToString() + " EUR0 " + total[2].ToString() + " LEI \"\r\n");
+                bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"2\", 0,1,1, \"" + total[3].ToString() + " EURO " + total[2].ToString() + " LEI \"\r\n");
                 currentPosition += 25;
                 bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"2\", 0,1,1, \"Data si ora : " + DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "\"\r\n");
                 currentPosition += 25;

@@ -21,18 +21,15 @@ namespace GoogleVisionBarCodeScanner
 
     public static class Methods
     {
-        public static BarcodeFormats SupportedFormats { get; private set; }
-
+        // The text screen's codes have no format: every format is read.
         public static void SetSupportBarcodeFormat(BarcodeFormats formats)
         {
-            SupportedFormats = formats;
         }
     }
 
     public class BarcodeResult
     {
         public string DisplayValue { get; set; }
-        public string RawValue { get; set; }
     }
 
     public class OnDetectedEventArg : EventArgs
@@ -58,7 +55,7 @@ namespace GoogleVisionBarCodeScanner
             IsScanning = false;
             OnDetected?.Invoke(this, new OnDetectedEventArg
             {
-                BarcodeResults = new List<BarcodeResult> { new BarcodeResult { DisplayValue = code, RawValue = code } },
+                BarcodeResults = new List<BarcodeResult> { new BarcodeResult { DisplayValue = code } },
             });
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for Syncfusion's SfButton (Syncfusion.Buttons.XForms): a bordered button with text, an
 // optional image and its alignment. The text screen taps it through RaiseClicked.
 using System;
-using System.Windows.Input;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
 
@@ -49,12 +48,6 @@ namespace Syncfusion.XForms.Buttons
 
         public static readonly BindableProperty ShowIconProperty =
             BindableProperty.Create(nameof(ShowIcon), typeof(bool), typeof(SfButton), false);
-
-        public static readonly BindableProperty CommandProperty =
-            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SfButton), null);
-
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SfButton), null);
 
         public event EventHandler Clicked;
 
@@ -119,30 +112,15 @@ namespace Syncfusion.XForms.Buttons
             set => SetValue(ShowIconProperty, value);
         }
 
-        public ICommand Command
-        {
-            get => (ICommand)GetValue(CommandProperty);
-            set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
         /// <summary>
-        /// What a tap on the button does (called by the text screen): raises Clicked and runs the
-        /// command when it can run. A disabled button takes no taps.
+        /// What a tap on the button does (called by the text screen): raises Clicked. A disabled
+        /// button takes no taps.
         /// </summary>
         public void RaiseClicked()
         {
             if (!IsEnabled)
                 return;
             Clicked?.Invoke(this, EventArgs.Empty);
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
         }
     }
 }

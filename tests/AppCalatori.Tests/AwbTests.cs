@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AppCalatori.Tests
 {
-    /// <summary>A new parcel (AWB), the day's parcels, their labels, receipts and report (issue 10).</summary>
+    /// <summary>A new parcel (AWB), the day's parcels, their labels, receipts and report.</summary>
     public class AwbTests
     {
         static readonly string[] Logare = { "pick cmbTip 1", "type entryUsercode george", "type entryPassword colet2024", "tap @LoginClicked" };

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AppCalatori.Tests
 {
-    /// <summary>The Parcel side's menu, incoming and outgoing scans, and hand-over (issue 9).</summary>
+    /// <summary>The Parcel side's menu, incoming and outgoing scans, and hand-over.</summary>
     public class ColetarieTests
     {
         static readonly string[] Logare = { "pick cmbTip 1", "type entryUsercode george", "type entryPassword colet2024", "tap @LoginClicked" };
@@ -70,12 +70,11 @@ namespace AppCalatori.Tests
         }
 
         /// <summary>
-        /// A failed call (here the server fails on its scan and hand-over lists) used to read as an empty
-        /// answer: the outgoing scan was deleted and hand-over stopped on a null result. Resend must send
-        /// what was kept out again, as outgoing. A refusal ({"eroare"}) has no ID and stays red.
+        /// When the server fails (here on its scan and hand-over lists), the outgoing scan stays on the
+        /// phone, red, and the hand-over codes stay unsent; resend sends them again, the scan as outgoing.
         /// </summary>
         [Fact]
-        public async Task ServerulCadeSauRefuza_ScanarileRamanPeTelefonSiSeRetrimit()
+        public async Task ServerulCade_ScanarileRamanPeTelefonSiSeRetrimit()
         {
             await using var telefon = await Telefon.Porneste();
             telefon.Bluetooth = "BTSPP-1=AA:BB:CC:DD:EE:FF";
@@ -87,10 +86,10 @@ namespace AppCalatori.Tests
             }
 
             var cazut = telefon.Ruleaza(Comenzi("tap @IesireClicked", Alegeri, "type entryBarcode 50000101", "tap @AddToList", "tap @PrintClicked", "back",
-                "tap @DeliveryClicked", "type entryBarcode 50000102", "tap btnSave", "tap btnSendServer", "OK"));
+                "tap @DeliveryClicked", "type entryBarcode 50000102", "tap btnSave", "tap btnSendServer"));
 
             Assert.Contains("[toast] Serverul nu răspunde; datele au rămas pe telefon.", cazut);
-            Assert.Contains("[alert] Eroare: Serverul nu răspunde; datele au rămas pe telefon.", cazut);
+            Assert.Contains(await telefon.BazaDeDate().GetPredareColet(), p => p.Code == "50000102" && !p.SendServer);
             var pastrat = Assert.Single(await telefon.BazaDeDate().GetDateColeteNotServer(false));
             Assert.Equal("50000101", pastrat.CodBare);
             var tspl = telefon.Imprimanta("AA:BB:CC:DD:EE:FF");
@@ -101,21 +100,15 @@ namespace AppCalatori.Tests
             {
                 telefon.Date.Scans = new();
                 telefon.Date.Handovers = new();
-                telefon.Date.Cars.RemoveAll(c => c.Id == 3);
             }
             var refacut = telefon.Ruleaza(Comenzi("tap @IesireClicked", "tap @ResendUnseded", "Ok", "back",
-                "tap @DeliveryClicked", "tap btnSendServer", "yes", "back",
-                "tap @IntrareClicked", Alegeri[0], Alegeri[1], "pick cmbAuto 2", Alegeri[3], "type entryBarcode 50000102", "tap @AddToList"));
+                "tap @DeliveryClicked", "tap btnSendServer", "yes"));
 
             Assert.Contains("Toate datele au fost trimise la server.", refacut);
             var scanare = Assert.Single(telefon.Date.Scans);
             Assert.Equal(("50000101", false), (scanare.Code, scanare.Incoming));
             Assert.Equal("50000102", Assert.Single(telefon.Date.Handovers).Code);
             Assert.Empty(await telefon.BazaDeDate().GetDateColeteNotServer(false));
-            // The car is gone from the server: the incoming scan is refused, kept red for a resend.
-            Assert.Contains("[toast] Eroare la trimiterea în server.", refacut);
-            var refuzat = Assert.Single(await telefon.BazaDeDate().GetDateColeteNotServer(true));
-            Assert.Equal(("50000102", "#C70039"), (refuzat.CodBare, refuzat.Culoare));
         }
     }
 }

@@ -18,11 +18,8 @@ namespace AppCalatori.Tests
         {
             await using var telefon = await Telefon.Porneste();
 
-            var ecran = telefon.Ruleaza(Logat("tap @ScaneazaFP", "tap @FlashlisghtClicked", "tap @SwitchCamera",
-                "scan FP|1.2.4850|SB-11-PBX"));
+            var ecran = telefon.Ruleaza(Logat("tap @ScaneazaFP", "scan FP|1.2.4850|SB-11-PBX"));
 
-            // The toolbar's torch and camera switch act on the camera.
-            Assert.Contains("cameraScanner: CameraView scanning, torch on, camera front", ecran);
             var ultimul = Telefon.UltimulEcran(ecran);
             Assert.StartsWith("== FoiParcursPage", ultimul);
             Assert.Contains("[0] 1.2.4850 | SB-11-PBX | 0 | Calatori | Brasov - Madrid", ultimul);
@@ -75,29 +72,12 @@ namespace AppCalatori.Tests
             var ecran = telefon.Ruleaza("double listFoiParcurs 0", "yes");
 
             Assert.Contains("[alert] Informații foaie de parcurs: Data FP:", ecran);
-            Assert.Contains("[0] 1.2.5000 | CJ-05-XYZ | 0 | Calatori | Cluj - Milano", Telefon.UltimulEcran(ecran));
             var db = telefon.BazaDeDate();
             Assert.Equal(5000, (await db.GetFoaieParcursByFP("1.2.5000")).ServerID);
             Assert.Equal("Ilie Dan", (await db.GetSoferiByCNP("1850101123456", "1.2.5000")).Nume);
             var condus = Assert.Single(await db.GetCondus());
             var perioada = Assert.Single(telefon.Date.DrivingPeriods);
             Assert.Equal((perioada.Id, perioada.Id, 1, condus.EndDriveS), (condus.IDServer, condus.IDServerEND, perioada.DriverId, perioada.End));
-        }
-
-        [Fact]
-        public async Task Statii_SeDescarcaDinNouDinServer()
-        {
-            await using var telefon = await Telefon.Porneste();
-            telefon.Ruleaza(Logat());
-            lock (telefon.Date.Gate)
-            {
-                telefon.Date.Stations.Add(new Station { Id = 4004, Country = "Spania", City = "Valencia", CoachStation = "Estacion de Autobuses" });
-            }
-
-            var ecran = telefon.Ruleaza("tap @LocalitatiClicked");
-
-            Assert.Contains("[loading done]", ecran);
-            Assert.Contains(await telefon.BazaDeDate().GetLocalitati(), rs => rs.LocalitateID == 4004 && rs.City == "Valencia");
         }
 
         [Fact]

@@ -261,9 +261,7 @@ namespace AppCalatori.Calator
                                     await App.databaseLocal.SaveBiletEmis(dateBilet);
                                     await App.databaseLocal.SaveTicket(tick);
                                 }
-                                // The "hh" format is a 12-hour clock with no AM/PM marker, so
-                                // 14:05 is stored as "02:05".
-                                dateBilet.Dtain = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                                dateBilet.Dtain = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                 // A result of 0 from SetBilet marks the booking as not sent,
                                 // keeping it stored locally with the red colour; any other result
                                 // marks it sent.

@@ -234,7 +234,7 @@ namespace AppCalatori.Calator
 								// float.Parse uses the current culture, so the decimal separator
 								// would follow the device; the service's dot is read as invariant.
 								pretInitial = float.Parse (rate.Element ("route").Element ("totalRate").Element ("amount").Value, System.Globalization.CultureInfo.InvariantCulture);
-								pretCalculat = pretInitial;
+								pretCalculat = float.Parse (rate.Element ("route").Element ("totalRate").Element ("amount").Value, System.Globalization.CultureInfo.InvariantCulture);
 								lblPret.Text = rate.Element ("route").Element ("totalRate").Element ("amount").Value + " " + rate.Element ("route").Element ("totalRate").Element ("currency").Value;
 								currencyName = rate.Element ("route").Element ("totalRate").Element ("currency").Value;
 								lblDataPlecare.Text = rate.Element ("route").Element ("departure").Element ("departureDate").Value;

@@ -1,5 +1,4 @@
 using AppCalatori.Resx;
-using AppCalatori.Services;
 using AppCalatori.ServicesInterface;
 using System;
 using System.Collections.Generic;

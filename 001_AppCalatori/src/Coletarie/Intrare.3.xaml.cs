@@ -89,11 +89,6 @@ namespace AppCalatori.Coletarie
                     // throw lands in the inner catch, so the scan is saved red with the generic
                     // server error toast.
                     dateColet.IDServer = JsonConvert.DeserializeObject<ResultID>(rezultat.Result).ID;
-                    // A refusal ({"eroare":…}) has no ID: it is kept red like any other unreadable reply.
-                    if (dateColet.IDServer == 0)
-                    {
-                        throw new InvalidOperationException(rezultat.Result);
-                    }
                     dateColet.Culoare = "#618264";
                     Constants.ObservableCollectionDateColete.Add(dateColet);
                     await App.databaseLocal.SaveDateColete(dateColet);

@@ -93,6 +93,7 @@ namespace AppCalatori.Coletarie
         {
             try
             {
+                Constants.ContinueScanning = false;
                 Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 Constants.BarcodeScanned.EntryName = nameof(entryBarcode);
                 await Navigation.PushAsync(new GoogleScanner());
@@ -142,12 +143,6 @@ namespace AppCalatori.Coletarie
                             + "&codbara=" + Uri.EscapeDataString(detail.Code ?? string.Empty);
                         ServerResult call = new ServerResult();
                         call = APIAlritec.MethodPost("predare", data);
-                        if (call.IsError)
-                        {
-                            // No answer: this code and the ones after it stay on the phone, unsent, for the next try.
-                            await DisplayAlert(AppResources.Error, AppResources.SendServerErrorDataLocal, "OK");
-                            break;
-                        }
                         // A reply containing "eroare" is treated as an error object; any other
                         // reply marks the row sent.
                         if (call.Result.Contains("eroare"))

@@ -130,7 +130,7 @@ namespace AppCalatori.Helpers
 
         /// <summary>
         /// Downloads coach stations for every country in Constants.ListTari, saves them locally and
-        /// appends them to Constants.ListLocalitati.
+        /// puts them in Constants.ListLocalitati, where a station already listed is replaced.
         /// </summary>
         public static async Task GetLocalitati()
         {
@@ -516,7 +516,7 @@ namespace AppCalatori.Helpers
                                 if (createSave.Adresa.Length > 30)
                                 {
                                     tmpHeader += "^FT20,408^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
-                                    tmpHeader += "^FT20,439^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 31).ToString() + "^FS";
+                                    tmpHeader += "^FT20,439^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
                                 }
                                 else
                                 {
@@ -537,7 +537,7 @@ namespace AppCalatori.Helpers
                                 if (createSave.AdresaDestinatar.Length > 30)
                                 {
                                     tmpHeader += "^FT20,664^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
-                                    tmpHeader += "^FT20,695^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 31).ToString() + "^FS";
+                                    tmpHeader += "^FT20,695^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
                                 }
                                 else
                                 {
@@ -632,7 +632,7 @@ namespace AppCalatori.Helpers
                             if (createSave.AdresaDestinatar.Length > 30)
                             {
                                 tmpHeader += "^FT20,654^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
-                                tmpHeader += "^FT20,685^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 31).ToString() + "^FS";
+                                tmpHeader += "^FT20,685^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
                             }
                             else
                             {
@@ -651,7 +651,7 @@ namespace AppCalatori.Helpers
                             if (createSave.Adresa.Length > 30)
                             {
                                 tmpHeader += "^FT20,401^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
-                                tmpHeader += "^FT20,432^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 31).ToString() + "^FS";
+                                tmpHeader += "^FT20,432^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
                             }
                             else
                             {

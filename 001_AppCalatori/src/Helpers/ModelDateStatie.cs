@@ -71,16 +71,9 @@ namespace AppCalatori.Helpers
         public int ID { get; set; }
 
         public string Bilet { get; set; }
-        /// <summary>
-        /// The "hh" pattern is the 12-hour clock with no AM/PM marker, so 14:30 and 02:30 serialize
-        /// to the same text.
-        /// </summary>
-        [Newtonsoft.Json.JsonConverter(typeof(DateFormatConverter), "yyyy-MM-dd hh:mm:ss")]
+        [Newtonsoft.Json.JsonConverter(typeof(DateFormatConverter), "yyyy-MM-dd HH:mm:ss")]
         public DateTime dtain { get; set; }
-        /// <summary>
-        /// Uses the same 12-hour format as dtain, so the afternoon hour is lost the same way.
-        /// </summary>
-        [Newtonsoft.Json.JsonConverter(typeof(DateFormatConverter), "yyyy-MM-dd hh:mm:ss")]
+        [Newtonsoft.Json.JsonConverter(typeof(DateFormatConverter), "yyyy-MM-dd HH:mm:ss")]
         public DateTime dtaout { get; set; }
         public string FPP { get; set; }
         public bool Imbarcat { get; set; }

@@ -62,14 +62,15 @@ namespace AppCalatori.Main
                     var scan = Constants.BarcodeScanned.BarcodeResult.Split('|');
                     await CheckFP(scan[1], scan[2]);
                     // The scan is cleared only after CheckFP finishes, so the page showing again
-                    // does not process the same code twice. If CheckFP throws, this line is
-                    // skipped and the old result stays set.
+                    // does not process the same code twice. If CheckFP throws, the catch below
+                    // clears it.
                     Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 }
 
             }
             catch (Exception ex)
             {
+                Constants.BarcodeScanned = new ParametriiBarCodeScan();
             }
         }
 
@@ -361,9 +362,6 @@ namespace AppCalatori.Main
         {
             try
             {
-                // A scan this page could not read (malformed code) stays set; the drivers page
-                // must not take it for a driver's CNP.
-                Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 await Navigation.PushAsync(new AdaugaSofer(swipedFoaie));
             }
             catch
@@ -405,8 +403,6 @@ namespace AppCalatori.Main
                 }
                 else if (isTransport == AppResources.ScanTicket)
                 {
-                    // Nor may the tickets page take it for a ticket.
-                    Constants.BarcodeScanned = new ParametriiBarCodeScan();
                     await Navigation.PushAsync(new Calator.ScaneazaBilet(swipedFoaie));
                 }
             }
@@ -521,9 +517,6 @@ namespace AppCalatori.Main
                     }
 
                 }
-                // The list shows the sheets as the server answered (colour, route).
-                Constants.foiObservableCollection = await App.databaseLocal.GetFoaieParcurs();
-                listFoiParcurs.ItemsSource = Constants.foiObservableCollection;
             }
             catch
             {

@@ -15,11 +15,6 @@ namespace AppCalatori.Coletarie.Adauga
         SaveAddColet createSave = new SaveAddColet();
         AWBInfo barcodeInfo = new AWBInfo();
         /// <summary>
-        /// The navigation page's own navigation. Removing this page (the top one) from the stack
-        /// empties the page's Navigation, so the steps back to the list go through the navigation page.
-        /// </summary>
-        new INavigation Navigation => Application.Current.MainPage.Navigation;
-        /// <summary>
         /// The page works on the caller's SaveAddColet instance, so the values written by
         /// CreateData and the server ID set after saving are visible to whoever passed it in.
         /// </summary>
@@ -372,12 +367,6 @@ namespace AppCalatori.Coletarie.Adauga
                                 var parameters = "username=" + EncodeParam(Constants.UserData.UserCode) + "&password=" + EncodeParam(Constants.UserData.Password) + "&expnume=" + EncodeParam(createSave.Nume) + "&expadresa=" + EncodeParam(createSave.Adresa) + "&exptelefon=" + EncodeParam(createSave.Telefon) + "&exptara=" + EncodeParam(createSave.Tara) + "&expjudet=" + EncodeParam(createSave.Judet) + "&exporas=" + EncodeParam(createSave.Oras) + "&destnume=" + EncodeParam(createSave.NumeDestinatar) + "&destadresa=" + EncodeParam(createSave.AdresaDestinatar) + "&desttelefon=" + EncodeParam(createSave.TelefonDestinatar) + "&desttara=" + EncodeParam(createSave.TaraDestinatar) + "&destjudet=" + EncodeParam(createSave.JudetDestinatar) + "&destoras=" + EncodeParam(createSave.OrasDestinatar) + "&tiptrimitere=" + EncodeParam(createSave.Tip) + "&bucati=" + EncodeParam(createSave.Bucati.ToString()) + "&greutate=" + EncodeParam(createSave.Greutate.ToString()) + "&continut=" + EncodeParam(createSave.Continut) + "&firmabilet=" + EncodeParam(createSave.Firma) + "&monedaplata=" + EncodeParam(createSave.Moneda);
                                 var postDataResult = new ServerResult();
                                 postDataResult = APIAlritec.MethodPost("awb", parameters);
-                                if (postDataResult.IsError)
-                                {
-                                    // No answer from the server: nothing was saved, the form stays as filled.
-                                    await DisplayAlert(Resx.AppResources.Error, Resx.AppResources.SendServerError, "OK");
-                                    return;
-                                }
                                 // A failure is recognised by the text "eroare" anywhere in the
                                 // response body. That body is then read as an EroareSalvare
                                 // object.
@@ -527,10 +516,10 @@ namespace AppCalatori.Coletarie.Adauga
                         UserDialogs.Instance.HideLoading();
                         if (await DisplayAlert(Resx.AppResources.MainPage, Resx.AppResources.GoToMainPage, Resx.AppResources.Yes, Resx.AppResources.No))
                         {
-                            // Each call removes the page currently at the top of the stack.
-                            // Together with PopAsync, this goes back three pages in total.
-                            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
+                            // Each call removes the page just under this one. Together with
+                            // PopAsync, this goes back three pages in total.
+                            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                             await Navigation.PopAsync();
                         }
                     }
@@ -596,8 +585,8 @@ namespace AppCalatori.Coletarie.Adauga
                             UserDialogs.Instance.HideLoading();
                             if (await DisplayAlert(Resx.AppResources.MainPage, Resx.AppResources.GoToMainPage, Resx.AppResources.Yes, Resx.AppResources.No))
                             {
-                                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
+                                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                                 await Navigation.PopAsync();
                             }
                         }
@@ -628,8 +617,8 @@ namespace AppCalatori.Coletarie.Adauga
         {
             if (await DisplayAlert(Resx.AppResources.MainPage, Resx.AppResources.GoToMainPage, Resx.AppResources.Yes, Resx.AppResources.No))
             {
-                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 await Navigation.PopAsync();
             }
         }
@@ -640,8 +629,8 @@ namespace AppCalatori.Coletarie.Adauga
             {
                 if (await DisplayAlert(Resx.AppResources.MainPage, Resx.AppResources.GoToMainPage, Resx.AppResources.Yes, Resx.AppResources.No))
                 {
-                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                     await Navigation.PopAsync();
                 }
             }

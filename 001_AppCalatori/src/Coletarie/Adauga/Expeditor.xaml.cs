@@ -217,12 +217,12 @@ namespace AppCalatori.Coletarie.Adauga
         {
             if (cmbOras.SelectedIndex != -1)
             {
-                tilCity.HasError = false;
+                tilTown.HasError = false;
             }
             else
             {
-                tilCity.ErrorText = AppResources.Town + " (" + AppResources.empty +")";
-                tilCity.HasError = true;
+                tilTown.ErrorText = AppResources.Town + " (" + AppResources.empty +")";
+                tilTown.HasError = true;
             }
         }
         /// <summary>

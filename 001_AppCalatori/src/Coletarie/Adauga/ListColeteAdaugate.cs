@@ -63,6 +63,11 @@ namespace AppCalatori.Coletarie.Adauga
         }
         private async void EditItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
+            try
+            {
+                await Navigation.PushAsync(new Expeditor((SaveAddColet)e.ItemData));
+            }
+            catch { }
         }
 
         private async void PrintRaportZi(object sender, EventArgs e)
@@ -390,8 +395,8 @@ namespace AppCalatori.Coletarie.Adauga
         }
         /// <summary>
         /// An empty search text keeps every parcel. Otherwise a parcel matches when the lowercased
-        /// text appears in any of the listed fields; every field has ToString called on it, so a
-        /// null field throws instead of being skipped.
+        /// text appears in any of the listed fields; county and town may be null (optional) and then
+        /// read as empty.
         /// </summary>
         private bool FilterContacts(object obj)
         {
@@ -400,11 +405,6 @@ namespace AppCalatori.Coletarie.Adauga
             else
             {
                 var contacts = obj as SaveAddColet;
-                // County and town are optional: a parcel without them is searched by its other fields.
-                contacts.Judet = contacts.Judet ?? string.Empty;
-                contacts.JudetDestinatar = contacts.JudetDestinatar ?? string.Empty;
-                contacts.Oras = contacts.Oras ?? string.Empty;
-                contacts.OrasDestinatar = contacts.OrasDestinatar ?? string.Empty;
                 if ((contacts.ID.ToString().ToLower().Contains((entryComanda.Text.ToLower()))
                     || (contacts.GUID.ToString().ToLower().Contains((entryComanda.Text.ToLower())))
                     || (contacts.Nume.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
@@ -413,10 +413,10 @@ namespace AppCalatori.Coletarie.Adauga
                     || (contacts.TelefonDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
                     || (contacts.Tara.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
                     || (contacts.TaraDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Judet.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.JudetDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Oras.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.OrasDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((contacts.Judet ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((contacts.JudetDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((contacts.Oras ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((contacts.OrasDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
                     || (contacts.Adresa.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
                     || (contacts.AdresaDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
                     || (contacts.Continut.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
