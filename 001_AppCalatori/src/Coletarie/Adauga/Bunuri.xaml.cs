@@ -23,9 +23,9 @@ namespace AppCalatori.Coletarie.Adauga
             InitializeComponent();
             createSave = dataSaved;
         }
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
-            BindCombox();
+            await BindCombox();
             BindError();
             // A nonzero IDMobile means the parcel already exists locally, so the form is filled
             // from it. Otherwise the controls keep their defaults.
@@ -47,10 +47,13 @@ namespace AppCalatori.Coletarie.Adauga
                 // holds FirmaColet objects. If no ID matches, the selection becomes null and the
                 // carrier field fails validation.
                 cmbFirma.SelectedItem = Constants.ObservableCollectionFirmaColet.Where(rs => rs.ID == createSave.FirmaID).FirstOrDefault();
+                // A saved parcel prints from the waybill info the server keeps under its ID.
+                barcodeInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWBInfo>(APIAlritec.MethodGet("getawbinfo", "id=" + createSave.ID).Result);
+                barcodeInfo.CoduribaraFix = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(barcodeInfo.Coduribara);
             }
             catch { }
         }
-        public async void BindCombox()
+        public async Task BindCombox()
         {
             try
             {
@@ -473,7 +476,7 @@ namespace AppCalatori.Coletarie.Adauga
 
         /// <summary>
         /// Prints the waybill label. It needs the server ID, because barcodeInfo is filled only
-        /// after a successful post.
+        /// after a successful post or, for a saved parcel, by BindEdit.
         /// </summary>
         public async void PrintAction()
         {

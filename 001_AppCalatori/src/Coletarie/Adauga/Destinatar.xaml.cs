@@ -32,9 +32,9 @@ namespace AppCalatori.Coletarie.Adauga
         }
 
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
-            BindCombox();
+            await BindCombox();
             BindError();
             // A non-zero IDMobile means an existing shipment is being edited, so the saved values
             // are written back into the fields. This runs on every appearance, including the
@@ -68,7 +68,7 @@ namespace AppCalatori.Coletarie.Adauga
 
         }
 
-        public async void BindCombox()
+        public async Task BindCombox()
         {
             try
             {

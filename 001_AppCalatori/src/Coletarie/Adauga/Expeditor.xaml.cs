@@ -34,9 +34,9 @@ namespace AppCalatori.Coletarie.Adauga
         /// This runs every time the page appears, including on return from the recipient step, so
         /// combos, error texts and edit values are rebound each time.
         /// </summary>
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
-            BindCombox();
+            await BindCombox();
             BindError();
             // A nonzero IDMobile marks an existing parcel being edited, so its saved sender values
             // are loaded into the fields.
@@ -61,10 +61,10 @@ namespace AppCalatori.Coletarie.Adauga
         }
 
         /// <summary>
-        /// Async void: OnAppearing does not wait for this, so BindEdit can set the country before
-        /// the DataSource is assigned.
+        /// OnAppearing waits for this, so the countries are there before BindEdit selects the saved
+        /// one.
         /// </summary>
-        public async void BindCombox()
+        public async Task BindCombox()
         {
             try
             {
