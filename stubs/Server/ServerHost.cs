@@ -1,8 +1,11 @@
 // Stand-in for the company's three servers (the REST service at csp/dm/rest/, the parcel service at
 // api/ and the booking SOAP service): an ASP.NET Core host on loopback that serves all three on every
 // URL it is given (APPCALATORI_SERVER, e.g. "http://127.0.0.1:5080;https://127.0.0.1:5443").
-// Started by `dotnet run --project stubs/Server` or in-process by ServerHost.StartAsync.
+// Started by Program (`dotnet run --project stubs/Server`, or the start command), which keeps the store
+// between starts in CalatoriSmart.server.json in the LocalApplicationData folder, beside the app's
+// CalatoriSmart.db; or in-process by ServerHost.StartAsync (the tests) on a fresh copy of the seed.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -11,6 +14,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -23,7 +28,7 @@ namespace Server
 
         readonly WebApplication app;
 
-        /// <summary>The data this server answers from; a fresh copy of the seed at each start.</summary>
+        /// <summary>The data this server answers from; at start the store file's if there is one, else the seed's.</summary>
         public Store Store { get; }
 
         public string Urls { get; }
@@ -36,17 +41,19 @@ namespace Server
         }
 
         /// <summary>
-        /// Starts the server on the given URLs (';'-separated, loopback hosts only) with a fresh store
-        /// loaded from the seed. Null or empty: APPCALATORI_SERVER, else DefaultUrls.
+        /// Starts the server on the given URLs (';'-separated, loopback hosts only). Null or empty:
+        /// APPCALATORI_SERVER, else DefaultUrls. Without storeFile the store is a fresh copy of the seed;
+        /// with it, the store is loaded from storeFile (the seed when the file doesn't exist) and saved
+        /// there after every call that changed it, before the reply goes out.
         /// </summary>
-        public static async Task<ServerHost> StartAsync(string? urls = null, bool consoleLog = false)
+        public static async Task<ServerHost> StartAsync(string? urls = null, bool consoleLog = false, string? storeFile = null)
         {
             if (string.IsNullOrWhiteSpace(urls))
                 urls = Environment.GetEnvironmentVariable("APPCALATORI_SERVER");
             if (string.IsNullOrWhiteSpace(urls))
                 urls = DefaultUrls;
 
-            var store = Store.LoadSeed();
+            var store = storeFile != null && File.Exists(storeFile) ? Store.Load(storeFile) : Store.LoadSeed();
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
                 EnvironmentName = Environments.Production,
@@ -79,9 +86,34 @@ namespace Server
             });
 
             var app = builder.Build();
-            Rest.Map(app, store);
-            Api.Map(app, store);
-            Soap.Map(app, store);
+            IEndpointRouteBuilder routes = app;
+            if (storeFile != null)
+            {
+                // After each call, before its reply goes out: if the call changed the store, it is written
+                // to a temporary file that then replaces storeFile.
+                var group = app.MapGroup("");
+                var saved = store.ToJson();
+                group.AddEndpointFilter(async (context, next) =>
+                {
+                    var result = await next(context);
+                    lock (store.Gate)
+                    {
+                        var json = store.ToJson();
+                        if (json != saved)
+                        {
+                            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(storeFile))!);
+                            File.WriteAllText(storeFile + ".tmp", json);
+                            File.Move(storeFile + ".tmp", storeFile, overwrite: true);
+                            saved = json;
+                        }
+                    }
+                    return result;
+                });
+                routes = group;
+            }
+            Rest.Map(routes, store);
+            Api.Map(routes, store);
+            Soap.Map(routes, store);
             await app.StartAsync();
             return new ServerHost(app, store, urls);
         }
@@ -119,7 +151,10 @@ namespace Server
         public static async Task Main(string[] args)
         {
             var urls = args.FirstOrDefault();
-            await using var host = await ServerHost.StartAsync(urls, consoleLog: true);
+            // Beside the app's CalatoriSmart.db; the folder is made now so that the app, started next, finds it too.
+            var storeFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+                "CalatoriSmart.server.json");
+            await using var host = await ServerHost.StartAsync(urls, consoleLog: true, storeFile);
             Console.WriteLine("Server stand-in listening on " + host.Urls + " (Ctrl+C stops it)");
             using var stop = new CancellationTokenSource();
             void Stop(PosixSignalContext context) { context.Cancel = true; stop.Cancel(); }

@@ -1,6 +1,7 @@
 // Stand-in for the data behind the company's three services (the REST service at csp/dm/rest, the
-// parcel service at api/ and the booking SOAP service): one in-memory store, loaded fresh from
-// seed.json (embedded beside this file) at every start. Every reply is computed from it.
+// parcel service at api/ and the booking SOAP service): one in-memory store, loaded from seed.json
+// (embedded beside this file) or from the file the server keeps it in (ServerHost). Every reply is
+// computed from it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,18 +47,29 @@ namespace Server
         public List<Scan> Scans { get; set; } = new();
         public List<Handover> Handovers { get; set; } = new();
 
+        static readonly JsonSerializerOptions JsonOptions = new()
+        {
+            PropertyNameCaseInsensitive = true,
+            ReadCommentHandling = JsonCommentHandling.Skip,
+            AllowTrailingCommas = true,
+        };
+
         public static Store LoadSeed()
         {
             using var stream = typeof(Store).Assembly.GetManifestResourceStream("Server.seed.json")
                 ?? throw new InvalidOperationException("seed.json is not embedded in the server assembly");
-            var options = new JsonSerializerOptions
-            {
-                PropertyNameCaseInsensitive = true,
-                ReadCommentHandling = JsonCommentHandling.Skip,
-                AllowTrailingCommas = true,
-            };
-            return JsonSerializer.Deserialize<Store>(stream, options)!;
+            return JsonSerializer.Deserialize<Store>(stream, JsonOptions)!;
         }
+
+        /// <summary>A store saved with ToJson.</summary>
+        public static Store Load(string file)
+        {
+            using var stream = File.OpenRead(file);
+            return JsonSerializer.Deserialize<Store>(stream, JsonOptions)!;
+        }
+
+        /// <summary>Every list and setting of the store (not Gate), as LoadSeed and Load read them.</summary>
+        public string ToJson() => JsonSerializer.Serialize(this, JsonOptions);
 
         public static string Resource(string name)
         {
