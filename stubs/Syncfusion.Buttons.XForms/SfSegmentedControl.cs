@@ -27,12 +27,6 @@ namespace Syncfusion.XForms.Buttons
     {
         public static readonly BindableProperty ColorProperty =
             BindableProperty.Create(nameof(Color), typeof(Color), typeof(SelectionIndicatorSettings), Color.Default);
-
-        public Color Color
-        {
-            get => (Color)GetValue(ColorProperty);
-            set => SetValue(ColorProperty, value);
-        }
     }
 
     public class SelectionChangedEventArgs : EventArgs
@@ -74,13 +68,13 @@ namespace Syncfusion.XForms.Buttons
             BindableProperty.Create(nameof(FontIconFontSize), typeof(double), typeof(SfSegmentedControl), 14d);
 
         public static readonly BindableProperty FontIconFontColorProperty =
-            BindableProperty.Create(nameof(FontIconFontColor), typeof(Color), typeof(SfSegmentedControl), Color.Default);
+            BindableProperty.Create("FontIconFontColor", typeof(Color), typeof(SfSegmentedControl), Color.Default);
 
         public static readonly BindableProperty FontColorProperty =
-            BindableProperty.Create(nameof(FontColor), typeof(Color), typeof(SfSegmentedControl), Color.Default);
+            BindableProperty.Create("FontColor", typeof(Color), typeof(SfSegmentedControl), Color.Default);
 
         public static readonly BindableProperty BorderColorProperty =
-            BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(SfSegmentedControl), Color.Default);
+            BindableProperty.Create("BorderColor", typeof(Color), typeof(SfSegmentedControl), Color.Default);
 
         public static readonly BindableProperty SelectionIndicatorSettingsProperty =
             BindableProperty.Create(nameof(SelectionIndicatorSettings), typeof(SelectionIndicatorSettings), typeof(SfSegmentedControl), null,
@@ -136,23 +130,8 @@ namespace Syncfusion.XForms.Buttons
             set => SetValue(FontIconFontSizeProperty, value);
         }
 
-        public Color FontIconFontColor
-        {
-            get => (Color)GetValue(FontIconFontColorProperty);
-            set => SetValue(FontIconFontColorProperty, value);
-        }
 
-        public Color FontColor
-        {
-            get => (Color)GetValue(FontColorProperty);
-            set => SetValue(FontColorProperty, value);
-        }
 
-        public Color BorderColor
-        {
-            get => (Color)GetValue(BorderColorProperty);
-            set => SetValue(BorderColorProperty, value);
-        }
 
         public SelectionIndicatorSettings SelectionIndicatorSettings
         {

@@ -35,16 +35,12 @@ namespace Syncfusion.SfAutoComplete.XForms
 
     public class SelectionChangedEventArgs : EventArgs
     {
-        internal SelectionChangedEventArgs(object value) => Value = value;
-
-        /// <summary>The newly selected item (null when the selection was cleared).</summary>
-        public object Value { get; }
     }
 
     public class SfAutoComplete : SelectionView
     {
         public static readonly BindableProperty BorderColorProperty =
-            BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(SfAutoComplete), Color.Default);
+            BindableProperty.Create("BorderColor", typeof(Color), typeof(SfAutoComplete), Color.Default);
 
         public static readonly BindableProperty NoResultsFoundTextProperty =
             BindableProperty.Create(nameof(NoResultsFoundText), typeof(string), typeof(SfAutoComplete), null);
@@ -69,11 +65,6 @@ namespace Syncfusion.SfAutoComplete.XForms
 
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
-        public Color BorderColor
-        {
-            get => (Color)GetValue(BorderColorProperty);
-            set => SetValue(BorderColorProperty, value);
-        }
 
         /// <summary>Shown when no item matches the typed text.</summary>
         public string NoResultsFoundText
@@ -125,6 +116,6 @@ namespace Syncfusion.SfAutoComplete.XForms
             Text = string.Empty;
         }
 
-        protected override void RaiseSelectionChanged(object item) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(item));
+        protected override void RaiseSelectionChanged(object item) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
     }
 }

@@ -9,16 +9,12 @@ namespace Syncfusion.XForms.ComboBox
 {
     public class SelectionChangedEventArgs : EventArgs
     {
-        internal SelectionChangedEventArgs(object value) => Value = value;
-
-        /// <summary>The newly selected item (null when the selection was cleared).</summary>
-        public object Value { get; }
     }
 
     public class SfComboBox : SelectionView
     {
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
-        protected override void RaiseSelectionChanged(object item) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(item));
+        protected override void RaiseSelectionChanged(object item) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
     }
 }

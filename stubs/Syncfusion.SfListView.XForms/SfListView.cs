@@ -37,30 +37,14 @@ namespace Syncfusion.ListView.XForms
 
     public class SwipeStartedEventArgs : EventArgs
     {
-        internal SwipeStartedEventArgs(object itemData, SwipeDirection direction)
-        {
-            ItemData = itemData;
-            SwipeDirection = direction;
-        }
-
-        public object ItemData { get; }
-        public SwipeDirection SwipeDirection { get; }
     }
 
     public class SwipeEndedEventArgs : EventArgs
     {
-        internal SwipeEndedEventArgs(object itemData, SwipeDirection direction, double offset)
-        {
-            ItemData = itemData;
-            SwipeDirection = direction;
-            SwipeOffset = offset;
-        }
+        internal SwipeEndedEventArgs(object itemData) => ItemData = itemData;
 
         /// <summary>The swiped item.</summary>
         public object ItemData { get; }
-        public SwipeDirection SwipeDirection { get; }
-        /// <summary>How far the item moved.</summary>
-        public double SwipeOffset { get; }
     }
 
     public class ScrollStateChangedEventArgs : EventArgs
@@ -73,8 +57,6 @@ namespace Syncfusion.ListView.XForms
             BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(SfListView), null,
                 propertyChanged: (b, o, n) => ((SfListView)b).OnItemsSourceChanged((IEnumerable)n));
 
-        public static readonly BindableProperty SelectedItemProperty =
-            BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfListView), null, BindingMode.TwoWay);
 
         public static readonly BindableProperty ItemTemplateProperty =
             BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(SfListView), null);
@@ -118,11 +100,6 @@ namespace Syncfusion.ListView.XForms
         /// <summary>The list's view of ItemsSource (filter, displayed items); null until ItemsSource is first set.</summary>
         public ListDataSource DataSource { get; private set; }
 
-        public object SelectedItem
-        {
-            get => GetValue(SelectedItemProperty);
-            set => SetValue(SelectedItemProperty, value);
-        }
 
         public DataTemplate ItemTemplate
         {
@@ -190,17 +167,15 @@ namespace Syncfusion.ListView.XForms
                 DataSource.Source = items;
         }
 
-        /// <summary>A tap on <paramref name="item"/> (called by the text screen): selects it and raises ItemTapped.</summary>
+        /// <summary>A tap on <paramref name="item"/> (called by the text screen): raises ItemTapped.</summary>
         public void RaiseItemTapped(object item)
         {
-            SelectedItem = item;
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
         }
 
-        /// <summary>A double tap on <paramref name="item"/> (called by the text screen): selects it and raises ItemDoubleTapped.</summary>
+        /// <summary>A double tap on <paramref name="item"/> (called by the text screen): raises ItemDoubleTapped.</summary>
         public void RaiseItemDoubleTapped(object item)
         {
-            SelectedItem = item;
             ItemDoubleTapped?.Invoke(this, new ItemDoubleTappedEventArgs(item));
         }
 
@@ -215,8 +190,8 @@ namespace Syncfusion.ListView.XForms
             if (!AllowSwiping)
                 return null;
 
-            SwipeStarted?.Invoke(this, new SwipeStartedEventArgs(item, direction));
-            SwipeEnded?.Invoke(this, new SwipeEndedEventArgs(item, direction, SwipeOffset));
+            SwipeStarted?.Invoke(this, new SwipeStartedEventArgs());
+            SwipeEnded?.Invoke(this, new SwipeEndedEventArgs(item));
 
             var template = direction == SwipeDirection.Right ? LeftSwipeTemplate : RightSwipeTemplate;
             if (template == null)

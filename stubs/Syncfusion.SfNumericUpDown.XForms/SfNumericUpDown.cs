@@ -16,10 +16,6 @@ namespace Syncfusion.SfNumericUpDown.XForms
 
     public class ValueEventArgs : EventArgs
     {
-        internal ValueEventArgs(object value) => Value = value;
-
-        /// <summary>The new value.</summary>
-        public object Value { get; }
     }
 
     /// <summary>The look of one spin button: a glyph drawn in a font.</summary>
@@ -67,7 +63,7 @@ namespace Syncfusion.SfNumericUpDown.XForms
         public static readonly BindableProperty ValueProperty =
             BindableProperty.Create(nameof(Value), typeof(object), typeof(SfNumericUpDown), null, BindingMode.TwoWay,
                 coerceValue: (b, v) => ((SfNumericUpDown)b).Coerce(v),
-                propertyChanged: (b, o, n) => ((SfNumericUpDown)b).ValueChanged?.Invoke(b, new ValueEventArgs(n)));
+                propertyChanged: (b, o, n) => ((SfNumericUpDown)b).ValueChanged?.Invoke(b, new ValueEventArgs()));
 
         public static readonly BindableProperty MinimumProperty =
             BindableProperty.Create(nameof(Minimum), typeof(double), typeof(SfNumericUpDown), double.MinValue);

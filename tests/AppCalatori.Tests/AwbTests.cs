@@ -41,7 +41,7 @@ namespace AppCalatori.Tests
             await db.SaveSaveAddColet(new SaveAddColet
             {
                 GUID = "a", ID = 500001, CreateDate = azi, Barcode = "50000101", Nume = "Pop Ana", Telefon = "0744555666",
-                Tara = "Romania", Adresa = "Str. Morii 12", NumeDestinatar = "Pop Ioan", TelefonDestinatar = "0034611222333",
+                Tara = "Romania", Adresa = "Str. Republicii nr. 45, bl. A2, ap. 7", NumeDestinatar = "Pop Ioan", TelefonDestinatar = "0034611222333",
                 TaraDestinatar = "Spania", OrasDestinatar = "Madrid", AdresaDestinatar = "Calle Mayor 5", Continut = "Haine",
                 Bucati = 2, Greutate = 7.5, Tip = "Colet", Moneda = "EUR", Firma = "Exemplu Trans SRL", Suma = 25,
             });
@@ -72,6 +72,8 @@ namespace AppCalatori.Tests
                 ExpeditorSiDestinatar.Skip(2).ToArray(), "tap @SaveClicked", "2,5", "3", "Tipărește", "yes"));
 
             Assert.Contains("Câmpurile Nume, Telefon, Țara, Oraș, Adresa nu sunt completate.", ecran);
+            // Picking the town takes its own field's error away.
+            Assert.Contains("tilTown: SfTextInputLayout\n", Dupa(ecran, "pick cmbOras 0"));
             var ultimul = Telefon.UltimulEcran(ecran);
             Assert.StartsWith("== ListColeteAdaugate", ultimul);
             Assert.Contains("Ion Pop | 0744111222 | Sibiu | Sibiu | Calle Mayor 1 | Ana Garcia", ultimul);
@@ -125,6 +127,8 @@ namespace AppCalatori.Tests
             Assert.Contains("Greutate: 3 kg^FS^BY3,3,65^FT48,924^BCN,,Y,N^FD>;50000101", zpl);
             Assert.Contains("Greutate: 4,5 kg^FS^BY3,3,65^FT48,924^BCN,,Y,N^FD>;50000102", zpl);
             Assert.Contains("Nume: Pop Ioan", zpl);
+            // An address over 30 characters goes on two lines, the second to its last character.
+            Assert.Contains("^FDAdresa: Str. Republicii nr. 45, bl. A2^FS^FT20,439^A0N,25,24^FH\\^FD, ap. 7^FS", zpl);
             // The receipt: the server's series and number, both AWBs.
             Assert.Contains("CHITANA", zpl);
             Assert.Contains("Serie: ETC", zpl);
@@ -155,6 +159,26 @@ namespace AppCalatori.Tests
             Assert.Contains("\"Greutate « Colet- (2):4,5 kg\"", tspl);
             Assert.Contains("\"RAPORT COLETARIE\"", tspl);
             Assert.Contains("\"Pret: 70LEI\"", tspl);
+            Assert.Contains("\"25 EURO 70 LEI \"", tspl);
+        }
+
+        [Fact]
+        public async Task ColetSalvat_SeDeschideDinListaSiSeTipareste()
+        {
+            await using var telefon = await Telefon.Porneste();
+            telefon.Ruleaza(Comenzi(Logare, ExpeditorSiDestinatar, "type entryBucati 1", "tap @SaveClicked", "no", "tap @RenuntaClicked", "yes"));
+
+            var ecran = telefon.Ruleaza("tap @AdaugaClicked", "item listData 0", "tap btnNext", "tap btnNext",
+                "tap @SaveClicked", "Ok", "tap @PrintClicked", "Tipărește", "no");
+
+            var expeditor = Dupa(ecran, "item listData 0");
+            Assert.Contains("entryNume: Entry \"Ion Pop\"", expeditor);
+            Assert.Contains("cmbJudet: SfAutoComplete \"Sibiu\"", expeditor);
+            Assert.Contains("cmbOras: SfAutoComplete \"Sibiu\"", expeditor);
+            Assert.Contains("cmbOrasDestinatar: SfAutoComplete \"Madrid\"", Dupa(ecran, "tap btnNext"));
+            Assert.Contains("entryGreutate: SfNumericUpDown 5", ecran);
+            Assert.Contains("Coletul este salvat și nu mai poate fi modificat.", ecran);
+            Assert.Contains("^FD>;50000201^FS", telefon.Imprimanta());
         }
 
         /// <summary>

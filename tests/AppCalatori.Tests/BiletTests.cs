@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -53,6 +54,8 @@ namespace AppCalatori.Tests
             Assert.Contains(telefon.Date.TicketReports, r => r.BookingCode == rezervare.Code && r.Ticket == "ET100004" && r.Price == 110.5m);
             var bilet = Assert.Single(await telefon.BazaDeDate().GetBiletEmis());
             Assert.True(bilet.trimis);
+            // Stored on the 24-hour clock.
+            Assert.InRange(DateTime.Now - DateTime.Parse(bilet.Dtain), TimeSpan.Zero, TimeSpan.FromMinutes(5));
             Assert.Single(await telefon.BazaDeDate().GetTicket());
             // The two pages under DateCalator went with it: back leads to the route sheets.
             Assert.StartsWith("== FoiParcursPage", Telefon.UltimulEcran(telefon.Ruleaza(Comenzi(Bilete, new[] { "back" }))));

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -32,6 +33,8 @@ namespace AppCalatori.Tests
             var imbarcat = Assert.Single(telefon.Date.Passengers, p => p.Ticket == "ET100001");
             Assert.Equal("1.2.4850", imbarcat.Fp);
             Assert.NotEqual(0, imbarcat.LatitudeIn);
+            // The boarding time goes out on the 24-hour clock.
+            Assert.InRange(DateTime.UtcNow - DateTime.Parse(imbarcat.In), TimeSpan.Zero, TimeSpan.FromMinutes(5));
         }
 
         [Fact]

@@ -59,7 +59,9 @@ namespace AppCalatori.Tests
         {
             await using var telefon = await Telefon.Porneste();
 
-            var ecran = telefon.Ruleaza(Comenzi(Logare, "tap @DeliveryClicked", "type entryBarcode 50000101", "tap btnSave",
+            // A continuous scan on Intrare first: hand-over's scanner still reads one code.
+            var ecran = telefon.Ruleaza(Comenzi(Logare, "tap @IntrareClicked", Alegeri, "tap @ScanContinuClicked", "back", "back",
+                "tap @DeliveryClicked", "type entryBarcode 50000101", "tap btnSave",
                 "type entryBarcode 99999", "enter entryBarcode", "tap @ScanBarcode", "scan 50000102", "tap btnSave",
                 "tap btnSendServer", "OK", "swipe listData 1 left", "tap @DeleteItem", "tap btnSendServer", "yes"));
 

@@ -89,7 +89,7 @@ namespace AppCalatori.Tests
 
             Assert.EndsWith("> tap @DeleteDatabase\n", ecran);
             Assert.False(File.Exists(Path.Combine(telefon.Folder, "date", "CalatoriSmart.db")));
-            Assert.StartsWith("== LoginPage", telefon.Ruleaza().TrimStart());
+            Assert.StartsWith("== LoginPage", Telefon.UltimulEcran(telefon.Ruleaza()));
         }
 
         [Fact]

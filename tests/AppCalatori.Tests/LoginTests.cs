@@ -18,7 +18,7 @@ namespace AppCalatori.Tests
             Assert.Contains(statii, rs => rs.Country == "Spania" && rs.City == "Madrid");
             // A second start with the saved user logs in by itself.
             var aDouaOara = telefon.Ruleaza();
-            Assert.StartsWith("== FoiParcursPage: Maria Ionescu", aDouaOara.TrimStart());
+            Assert.StartsWith("== FoiParcursPage: Maria Ionescu", Telefon.UltimulEcran(aDouaOara));
         }
 
         [Fact]
@@ -33,7 +33,7 @@ namespace AppCalatori.Tests
             Assert.Contains("lblNume: Label \"GEORGE POPA", ecran);
             // Logging out forgets the saved user: the next start shows the login page.
             Assert.StartsWith("== LoginPage", Telefon.UltimulEcran(ecran));
-            Assert.StartsWith("== LoginPage", telefon.Ruleaza().TrimStart());
+            Assert.StartsWith("== LoginPage", Telefon.UltimulEcran(telefon.Ruleaza()));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -12,7 +13,9 @@ namespace AppCalatori.Tests
 
             var ecran = telefon.Ruleaza("pick cmbTip 1", "tap @LoginClicked");
 
-            Assert.StartsWith("== LoginPage", ecran.TrimStart());
+            // The app's Syncfusion key is refused once, before the first page.
+            Assert.StartsWith("[licence] Syncfusion: the licence key is not valid; the controls run unlicensed.\n== LoginPage", ecran);
+            Assert.Single(Regex.Matches(ecran, @"\[licence\]"));
             var ultimul = Telefon.UltimulEcran(ecran);
             Assert.Contains("cmbTip: SfComboBox \"Coletărie\"", ultimul);
             Assert.Contains("error \"Introduceți utilizatorul\"", ultimul);

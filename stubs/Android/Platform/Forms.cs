@@ -13,8 +13,6 @@ namespace Xamarin.Forms
     {
         public static global::Android.Content.Context Context { get; private set; }
 
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
             Context = activity;
@@ -32,8 +30,6 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-
-            IsInitialized = true;
         }
 
         static void LoadReferences(Assembly assembly, HashSet<string> seen)

@@ -10,7 +10,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (application == null)
                 throw new ArgumentNullException(nameof(application));
-            TextScreen.Run(application, Console.In, Console.Out);
+            TextScreen.Run(application);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Xamarin.Forms.Platform.Android
                 yield return child;
         }
 
-        static readonly string[] ViewProperties = { "Content", "InputView", "LeadingView", "TrailingView" };
+        static readonly string[] ViewProperties = { "Content", "LeadingView" };
 
         /// <summary>An element's children; controls that the screen shows whole are not looked into.</summary>
         static IEnumerable<Element> Children(Element element)

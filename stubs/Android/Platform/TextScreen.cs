@@ -46,18 +46,13 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// Runs the text screen for <paramref name="application"/> on the calling (main) thread until
-        /// <c>quit</c> or the end of <paramref name="input"/>. While it runs, <see cref="Console.Out"/> is
-        /// <paramref name="output"/>, so what other stand-ins print lands in the same place.
+        /// <c>quit</c> or the end of standard input.
         /// </summary>
-        public static void Run(Application application, TextReader input, TextWriter output)
+        public static void Run(Application application)
         {
             if (!MainThread.IsMainThread)
                 throw new InvalidOperationException("The text screen runs on the thread that called Forms.Init.");
-            bool echo = input != Console.In || Console.IsInputRedirected;
-            var screen = new TextScreen(application, input, output, echo);
-            TextWriter console = Console.Out;
-            if (output != console)
-                Console.SetOut(output);
+            var screen = new TextScreen(application, Console.In, Console.Out, Console.IsInputRedirected);
             s_current = screen;
             try
             {
@@ -67,9 +62,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 screen.Unsubscribe();
                 s_current = null;
-                output.Flush();
-                if (output != console)
-                    Console.SetOut(console);
+                Console.Out.Flush();
             }
         }
 
