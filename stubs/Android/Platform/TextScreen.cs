@@ -24,24 +24,16 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>How long the main thread must stay quiet for the app to count as idle.</summary>
         static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(50);
 
-        static TextScreen s_current;
-
         readonly Application _app;
-        readonly TextReader _input;
-        readonly TextWriter _output;
-        readonly bool _echo;
         readonly ConcurrentQueue<object> _dialogs = new ConcurrentQueue<object>();
         List<Page> _shown = new List<Page>();
         int _abandoned;
         bool _quit;
         Swipe _swipe;
 
-        TextScreen(Application app, TextReader input, TextWriter output, bool echo)
+        TextScreen(Application app)
         {
             _app = app;
-            _input = input;
-            _output = output;
-            _echo = echo;
         }
 
         /// <summary>
@@ -52,8 +44,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (!MainThread.IsMainThread)
                 throw new InvalidOperationException("The text screen runs on the thread that called Forms.Init.");
-            var screen = new TextScreen(application, Console.In, Console.Out, Console.IsInputRedirected);
-            s_current = screen;
+            var screen = new TextScreen(application);
             try
             {
                 screen.Loop();
@@ -61,19 +52,17 @@ namespace Xamarin.Forms.Platform.Android
             finally
             {
                 screen.Unsubscribe();
-                s_current = null;
                 Console.Out.Flush();
             }
         }
 
-        /// <summary>Prints one line on the running screen (or standard output), e.g. for Device.OpenUri.</summary>
+        /// <summary>Prints one line on the screen (standard output), e.g. for Device.OpenUri.</summary>
         internal static void Notify(string line)
         {
-            TextWriter output = s_current?._output ?? Console.Out;
-            lock (output)
+            lock (Console.Out)
             {
-                output.WriteLine(line);
-                output.Flush();
+                Console.Out.WriteLine(line);
+                Console.Out.Flush();
             }
         }
 
@@ -86,13 +75,13 @@ namespace Xamarin.Forms.Platform.Android
             while (!_quit)
             {
                 Write("> ");
-                string line = _input.ReadLine();
+                string line = Console.In.ReadLine();
                 if (line == null)
                 {
                     WriteLine("");
                     break;
                 }
-                if (_echo)
+                if (Console.IsInputRedirected)
                     WriteLine(line);
                 line = line.Trim();
                 if (line.Length == 0)
@@ -383,14 +372,14 @@ namespace Xamarin.Forms.Platform.Android
             while (true)
             {
                 Write("? ");
-                string line = _input.ReadLine();
+                string line = Console.In.ReadLine();
                 if (line == null)
                 {
                     WriteLine("");
                     _quit = true;
                     return null;
                 }
-                if (_echo)
+                if (Console.IsInputRedirected)
                     WriteLine(line);
                 if (accept(line))
                     return line;
@@ -402,10 +391,10 @@ namespace Xamarin.Forms.Platform.Android
 
         void Write(string text)
         {
-            lock (_output)
+            lock (Console.Out)
             {
-                _output.Write(text);
-                _output.Flush();
+                Console.Out.Write(text);
+                Console.Out.Flush();
             }
         }
 
