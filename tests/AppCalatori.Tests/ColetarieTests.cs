@@ -9,10 +9,10 @@ namespace AppCalatori.Tests
     /// <summary>The Parcel side's menu, incoming and outgoing scans, and hand-over.</summary>
     public class ColetarieTests
     {
-        static readonly string[] Logare = { "pick cmbTip 1", "type entryUsercode george", "type entryPassword colet2024", "tap @LoginClicked" };
-        static readonly string[] Alegeri = { "pick cmbTara 0", "pick cmbLocalitate 0", "pick cmbAuto 0", "pick cmbSofer 0" };
+        internal static readonly string[] Logare = { "pick cmbTip 1", "type entryUsercode george", "type entryPassword colet2024", "tap @LoginClicked" };
+        internal static readonly string[] Alegeri = { "pick cmbTara 0", "pick cmbLocalitate 0", "pick cmbAuto 0", "pick cmbSofer 0" };
 
-        static string[] Comenzi(params object[] parti) =>
+        internal static string[] Comenzi(params object[] parti) =>
             parti.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 
         [Fact]

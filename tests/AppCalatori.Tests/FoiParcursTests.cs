@@ -18,7 +18,9 @@ namespace AppCalatori.Tests
         {
             await using var telefon = await Telefon.Porneste();
 
-            var ecran = telefon.Ruleaza(Logat("tap @ScaneazaFP", "scan FP|1.2.4850|SB-11-PBX"));
+            // A continuous scan on the Parcel side first: this scanner still reads one code.
+            var ecran = telefon.Ruleaza(ColetarieTests.Comenzi(ColetarieTests.Logare, "tap @IntrareClicked", ColetarieTests.Alegeri,
+                "tap @ScanContinuClicked", "back", "back", "tap @LogOut", Logat("tap @ScaneazaFP", "scan FP|1.2.4850|SB-11-PBX")));
 
             var ultimul = Telefon.UltimulEcran(ecran);
             Assert.StartsWith("== FoiParcursPage", ultimul);

@@ -65,6 +65,7 @@ namespace AppCalatori.Calator
             {
                 // The shared scan state is reset before opening the scanner, so a stale result
                 // cannot be treated as new when this page reappears.
+                Constants.ContinueScanning = false;
                 Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 Constants.BarcodeScanned.EntryName = "entry";
                 await Navigation.PushAsync(new Scan.GoogleScanner());

@@ -330,6 +330,7 @@ namespace AppCalatori.Main
                 // A fresh scan state is set up before the scanner opens. EntryName tells the
                 // scanner where the result belongs, and OnAppearing reads the result when this
                 // page shows again.
+                Constants.ContinueScanning = false;
                 Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 Constants.BarcodeScanned.EntryName = "entrySearch";
                 await Navigation.PushAsync(new GoogleScanner());

@@ -199,6 +199,7 @@ namespace AppCalatori.Sofer
             {
                 // A new scan request is created before opening the scanner. OnAppearing reads its
                 // BarcodeResult when this page returns.
+                Constants.ContinueScanning = false;
                 Constants.BarcodeScanned = new ParametriiBarCodeScan();
                 Constants.BarcodeScanned.EntryName = "entry";
                 await Navigation.PushAsync(new Scan.GoogleScanner());
