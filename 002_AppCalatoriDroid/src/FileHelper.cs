@@ -98,8 +98,27 @@ namespace AppCalatori.Droid
                 {
                     player.Start();
                 };
+                player.Completion += (s, e) =>
+                {
+                    player.Release();
+                };
                 player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+                fd.Close();
                 player.Prepare();
+            }
+            catch
+            {
+            }
+        }
+        /// <summary>
+        /// Closes the port that a failed print may have left open; a port that never opened has
+        /// nothing to close.
+        /// </summary>
+        void InchidePortul()
+        {
+            try
+            {
+                bt.closeport(2000);
             }
             catch
             {
@@ -249,6 +268,7 @@ namespace AppCalatori.Droid
             }
             catch (Exception exc)
             {
+                InchidePortul();
                 return false;
             }
         }
@@ -317,6 +337,7 @@ namespace AppCalatori.Droid
             }
             catch (Exception exc)
             {
+                InchidePortul();
                 return false;
             }
         }
@@ -467,6 +488,7 @@ namespace AppCalatori.Droid
             }
             catch (Exception exc)
             {
+                InchidePortul();
                 return false;
             }
         }
@@ -486,7 +508,7 @@ namespace AppCalatori.Droid
 
                 List<GreutateAWB> listaGreutati = await App.databaseLocal.GetGrutatiByColet(dateColet.ID);
                 // Any exception in this layout block is swallowed here. The port is still closed
-                // and true is returned, even if PRINT was never sent.
+                // and false is returned, as PRINT was never sent.
                 try
                 {
                     currentPosition = 1;
@@ -600,13 +622,15 @@ namespace AppCalatori.Droid
                 }
                 catch
                 {
-
+                    bt.closeport(2000);
+                    return false;
                 }
                 bt.closeport(2000);
                 return true;
             }
             catch (Exception exc)
             {
+                InchidePortul();
                 return false;
             }
         }
@@ -697,6 +721,7 @@ namespace AppCalatori.Droid
             }
             catch (Exception ec)
             {
+                InchidePortul();
                 return false;
             }
         }
@@ -765,6 +790,7 @@ namespace AppCalatori.Droid
             }
             catch (Exception exc)
             {
+                InchidePortul();
                 return false;
             }
         }

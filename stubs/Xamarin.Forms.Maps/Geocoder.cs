@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Maps' Geocoder and Position: an address for a position is the nearest
 // place in places.txt (embedded beside this file), given as the phone's geocoder gives it: one line
-// each for street, town and country.
+// each for the street, town and country it knows (a place out in the country may have no street or town).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,7 +35,8 @@ namespace Xamarin.Forms.Maps
         public Task<IEnumerable<string>> GetAddressesForPositionAsync(Position position)
         {
             var nearest = places.Value.OrderBy(p => Distance(position, p.Position)).First();
-            IEnumerable<string> addresses = new[] { nearest.Street + "\n" + nearest.Town + "\n" + nearest.Country };
+            var lines = new[] { nearest.Street, nearest.Town, nearest.Country }.Where(l => l != "");
+            IEnumerable<string> addresses = new[] { string.Join("\n", lines) };
             return Task.FromResult(addresses);
         }
 

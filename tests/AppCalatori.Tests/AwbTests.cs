@@ -90,6 +90,29 @@ namespace AppCalatori.Tests
             Assert.Contains("Nume: Ana Garcia", zpl);
         }
 
+        /// <summary>
+        /// A country changed on a step gone back to, with its optional county left empty, takes no county of
+        /// the old country with it, on either side.
+        /// </summary>
+        [Fact]
+        public async Task ColetNou_TaraSchimbataFaraJudet_NuPastreazaJudetulVechi()
+        {
+            await using var telefon = await Telefon.Porneste();
+
+            telefon.Ruleaza(Comenzi(Logare, "tap @AdaugaClicked", "tap @CreateNew",
+                "type entryNume Ion Pop", "type entryTelefon 0744111222", "pick cmbTara 0", "pick cmbJudet 0", "pick cmbOras 0",
+                "type editorAdresa Str. Morii 5", "tap btnNext", "back", "pick cmbTara 1", "pick cmbOras 1", "tap btnNext",
+                "type entryNumeDestinatar Ana Garcia", "type entryTelefonDestinatar 0034611222333", "pick cmbTaraDestinatar 1",
+                "pick cmbJudetDestinatar 0", "pick cmbOrasDestinatar 0", "type editorAdresaDestinatar Calle Mayor 1", "tap btnNext",
+                "back", "pick cmbTaraDestinatar 3", "pick cmbOrasDestinatar 0", "tap btnNext",
+                "type editorContinut Haine", "type entryBucati 1", "type entryGreutate 5", "pick cmbTip 0", "pick cmbMoneda 1", "pick cmbFirma 0",
+                "tap @SaveClicked", "no"));
+
+            var awb = Assert.Single(telefon.Date.Awbs, a => a.Id == 500002);
+            Assert.Equal(("Germania", "", "Stuttgart"), (awb.SenderCountry, awb.SenderCounty, awb.SenderTown));
+            Assert.Equal(("Spania", "", "Madrid"), (awb.RecipientCountry, awb.RecipientCounty, awb.RecipientTown));
+        }
+
         [Fact]
         public async Task ColeteleZilei_PeDataSiCautateDupaOriceCamp()
         {
@@ -160,6 +183,12 @@ namespace AppCalatori.Tests
             Assert.Contains("\"RAPORT COLETARIE\"", tspl);
             Assert.Contains("\"Pret: 70LEI\"", tspl);
             Assert.Contains("\"25 EURO 70 LEI \"", tspl);
+
+            // With a weight row gone, the receipt can't be laid out, and that is shown.
+            var db = telefon.BazaDeDate();
+            await db.DeleteGreutateAWB((await db.GetGrutatiByColet(500001))[1]);
+            var faraGreutate = telefon.Ruleaza("tap @AdaugaClicked", "swipe listData 0 left", "tap @PrintRecepitClicked", "Ok");
+            Assert.Contains("[alert] Eroare: Eroare la procesarea datelor.", faraGreutate);
         }
 
         [Fact]
@@ -169,7 +198,7 @@ namespace AppCalatori.Tests
             telefon.Ruleaza(Comenzi(Logare, ExpeditorSiDestinatar, "type entryBucati 1", "tap @SaveClicked", "no", "tap @RenuntaClicked", "yes"));
 
             var ecran = telefon.Ruleaza("tap @AdaugaClicked", "item listData 0", "tap btnNext", "tap btnNext",
-                "tap @SaveClicked", "Ok", "tap @PrintClicked", "Tipărește", "no");
+                "tap @SaveClicked", "Ok", "tap @PrintClicked", "Tipărește", "no", "tap @PrintClicked", "Tipărește chitanța", "no");
 
             var expeditor = Dupa(ecran, "item listData 0");
             Assert.Contains("entryNume: Entry \"Ion Pop\"", expeditor);
@@ -179,6 +208,7 @@ namespace AppCalatori.Tests
             Assert.Contains("entryGreutate: SfNumericUpDown 5", ecran);
             Assert.Contains("Coletul este salvat și nu mai poate fi modificat.", ecran);
             Assert.Contains("^FD>;50000201^FS", telefon.Imprimanta());
+            Assert.Contains("CHITANA", telefon.Imprimanta());
         }
 
         /// <summary>

@@ -84,6 +84,14 @@ namespace AppCalatori.Tests
             var rezervare = Assert.Single(telefon.Date.Bookings, b => b.Passenger == "Pop Ana");
             Assert.Equal(new[] { 117m, 117m }, rezervare.Legs.Select(l => l.Amount));
             Assert.Equal(2, (await telefon.BazaDeDate().GetTicket()).Count);
+
+            // A search the booking service fails says so.
+            lock (telefon.Date.Gate)
+            {
+                telefon.Date.Lines = null;
+            }
+            ecran = telefon.Ruleaza(Comenzi(Bilete, BrasovMadrid.Take(6), new[] { "OK" }));
+            Assert.Contains("[alert] Eroare: Eroare necunoscută.", ecran);
         }
 
         [Fact]

@@ -37,6 +37,21 @@ namespace AppCalatori.Tests
             Assert.InRange(DateTime.UtcNow - DateTime.Parse(imbarcat.In), TimeSpan.Zero, TimeSpan.FromMinutes(5));
         }
 
+        /// <summary>Where the geocoder knows no street or town, only the country, the position still boards.</summary>
+        [Fact]
+        public async Task ImbarcaCalator_UndeAdresaAreDoarTara()
+        {
+            await using var telefon = await Telefon.Porneste();
+            telefon.Gps = "45.6040,24.6170";
+
+            var ecran = telefon.Ruleaza(Comenzi("tap @ManualFP", "ET100001", "Ok"));
+
+            Assert.DoesNotContain("[alert]", ecran);
+            var calator = Assert.Single(await telefon.BazaDeDate().GetCalatoriByFP("1.2.4850"));
+            Assert.True(calator.Imbarcat);
+            Assert.Equal(24.617, calator.Longitudein, 3);
+        }
+
         [Fact]
         public async Task BiletDejaImbarcatSauNecunoscut_NuSeImbarca()
         {

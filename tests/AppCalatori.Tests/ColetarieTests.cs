@@ -40,7 +40,7 @@ namespace AppCalatori.Tests
 
             var ecran = telefon.Ruleaza(Comenzi(Logare, "tap @IntrareClicked", "tap @AddToList", Alegeri,
                 "type entryBarcode 50000101", "tap @AddToList", "tap @ScanClicked", "scan 50000102",
-                "tap @ScanContinuClicked", "scan 777", "scan 778", "back", "tap @PrintClicked"));
+                "tap @ScanContinuClicked", "scan 777", "scan 778", "back", "tap @PrintClicked", "tap @PrintClicked"));
 
             Assert.Contains("Nu ați selectat: Țara Localitate Mașina Șofer Cod de bare", ecran);
             var ultimul = Telefon.UltimulEcran(ecran);
@@ -48,7 +48,8 @@ namespace AppCalatori.Tests
             Assert.Contains("Popescu Ion | Romania | Sibiu | 778", ultimul);
             Assert.Equal(new[] { "50000101", "50000102", "777", "778" }, telefon.Date.Scans.Where(s => s.Incoming).Select(s => s.Code));
             var zpl = telefon.Imprimanta();
-            Assert.Contains("Raport intrare", zpl);
+            // Printed twice: the printer's link is free again after the first.
+            Assert.Equal(2, zpl.Split("Raport intrare").Length - 1);
             Assert.Contains("Cod bare: 778^FS", zpl);
             Assert.Contains("4/4^FS", zpl);
             Assert.Contains("SB-11-PBX - Popescu Ion", zpl);
@@ -88,10 +89,12 @@ namespace AppCalatori.Tests
             }
 
             var cazut = telefon.Ruleaza(Comenzi("tap @IesireClicked", Alegeri, "type entryBarcode 50000101", "tap @AddToList", "tap @PrintClicked", "back",
-                "tap @DeliveryClicked", "type entryBarcode 50000102", "tap btnSave", "tap btnSendServer"));
+                "tap @DeliveryClicked", "type entryBarcode 50000102", "tap btnSave", "tap btnSendServer", "tap btnSendServer"));
 
             Assert.Contains("[toast] Serverul nu răspunde; datele au rămas pe telefon.", cazut);
             Assert.Contains(await telefon.BazaDeDate().GetPredareColet(), p => p.Code == "50000102" && !p.SendServer);
+            // The failed send leaves its button working for another try.
+            Assert.DoesNotContain("btnSendServer is disabled", cazut);
             var pastrat = Assert.Single(await telefon.BazaDeDate().GetDateColeteNotServer(false));
             Assert.Equal("50000101", pastrat.CodBare);
             var tspl = telefon.Imprimanta("AA:BB:CC:DD:EE:FF");

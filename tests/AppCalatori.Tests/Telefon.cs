@@ -26,6 +26,8 @@ namespace AppCalatori.Tests
         public string Folder { get; }
         public Store Date => server.Store;
         public string Bluetooth { get; set; } = "ZEBRA ZQ520=AC:3F:A4:11:22:33";
+        /// <summary>The phone's position, "latitude,longitude"; null keeps the GPS stand-in's own.</summary>
+        public string Gps { get; set; }
 
         Telefon(ServerHost server, string adrese, string folder)
         {
@@ -57,6 +59,8 @@ namespace AppCalatori.Tests
             start.Environment["APPCALATORI_SERVER"] = adrese;
             start.Environment["APPCALATORI_SPOOL"] = Path.Combine(Folder, "spool");
             start.Environment["APPCALATORI_BT"] = Bluetooth;
+            if (Gps != null)
+                start.Environment["APPCALATORI_GPS"] = Gps;
             start.Environment["SSL_CERT_FILE"] = Path.Combine(Radacina, "stubs", "Server", "localhost.pem");
             using var proces = Process.Start(start);
             var iesire = proces.StandardOutput.ReadToEndAsync();

@@ -114,6 +114,7 @@ namespace AppCalatori.Calator
                 try
                 {
                     System.Data.DataSet rez = x.coachLinesList(orasPlecare.LocalitateID, orasSosire.LocalitateID, "USERNAME_PLACEHOLDER", "PASSWORD_PLACEHOLDER");
+                    x.Close();
                     if (rez != null)
                     {
                         System.Data.DataTable dt = rez.Tables[0];
@@ -128,7 +129,7 @@ namespace AppCalatori.Calator
                                 Linie linie = new Linie();
                                 // Columns are read by position: 0 id, 1 code, 2 description, 3 day
                                 // flags, 4 departure time, 6 start date, 7 end date. Column 5 is
-                                // not read. A value that fails to convert throws and is swallowed
+                                // not read. A value that fails to convert throws and is reported
                                 // by the catch below, so rows already added stay in ListLinie but
                                 // the list view is not rebound.
                                 linie.ID = Convert.ToInt64(row.ItemArray[0].ToString());
@@ -165,9 +166,10 @@ namespace AppCalatori.Calator
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    x.Abort();
+                    await DisplayAlert(AppResources.Error, AppResources.UnknownError + ex.Message, "OK");
                 }
             }
         }

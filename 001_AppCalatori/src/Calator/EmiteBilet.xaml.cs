@@ -119,9 +119,16 @@ namespace AppCalatori.Calator
                 {
                     Zebra.Sdk.Comm.Connection connection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                     connection.Open();
-                    Zebra.Sdk.Printer.ZebraPrinter printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
-                    path = await CreateZPLRaportBilete(printer.PrinterControlLanguage, swipedBilet);
-                    printer.SendFileContents(path);
+                    try
+                    {
+                        Zebra.Sdk.Printer.ZebraPrinter printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
+                        path = await CreateZPLRaportBilete(printer.PrinterControlLanguage, swipedBilet);
+                        printer.SendFileContents(path);
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
                 }
                 else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                 {
@@ -305,9 +312,16 @@ namespace AppCalatori.Calator
                 {
                     Zebra.Sdk.Comm.Connection connection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                     connection.Open();
-                    Zebra.Sdk.Printer.ZebraPrinter printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
-                    path = CreateZPLBilet(printer.PrinterControlLanguage, swipedBilet);
-                    printer.SendFileContents(path);
+                    try
+                    {
+                        Zebra.Sdk.Printer.ZebraPrinter printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
+                        path = CreateZPLBilet(printer.PrinterControlLanguage, swipedBilet);
+                        printer.SendFileContents(path);
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
                 }
                 else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                 {

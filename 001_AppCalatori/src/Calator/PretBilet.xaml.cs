@@ -191,6 +191,7 @@ namespace AppCalatori.Calator
 						// service always receives dd/MM/yyyy.
 						string date = BiletData.ToString ("dd/MM/yyyy").Replace (".", "/");
 						var data = service.ratesPromosDiscounts (date, SelectieBilet.OrasPlecare.LocalitateID, SelectieBilet.OrasSosire.LocalitateID, LinieData.ID, dusIntors, "YOUR_SERVICE_USER", "YOUR_SERVICE_PASSWORD");
+						service.Close ();
 						if (data != null) {
 							var xx = XDocument.Parse (data);
 							string msgDescription = xx.Root.Value;

@@ -290,6 +290,7 @@ namespace AppCalatori.Calator
         {
             try
             {
+                await FunctionHelper.GetLocationData();
                 if (Constants.LocationGeolocator.Longitude == 0)
                 {
                     await DisplayAlert(AppResources.Error, AppResources.CannotSabeStatusNoLocation, "Ok");

@@ -136,7 +136,7 @@ namespace AppCalatori.Coletarie
                     lblTaraDestinatar.TextColor = Color.FromHex("#1B9CFC");
                 }
 
-                if (cmbJudet.SelectedIndex == -1)
+                if (cmbJudetDestinatar.SelectedIndex == -1)
                 {
                     lblJudetDestinatar.Text = $"{AppResources.City} ({AppResources.empty})";
                     lblJudetDestinatar.TextColor = Color.Red;

@@ -104,6 +104,7 @@ namespace AppCalatori.Coletarie
                 {
                     dateColet.IDServer = 0;
                     dateColet.Culoare = "#C70039";
+                    Constants.ObservableCollectionDateColete.Remove(dateColet);
                     Constants.ObservableCollectionDateColete.Add(dateColet);
                     await App.databaseLocal.SaveDateColete(dateColet);
 

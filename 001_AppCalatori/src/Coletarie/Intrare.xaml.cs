@@ -105,9 +105,9 @@ namespace AppCalatori.Coletarie
         {
             try
             {
-                // The assignments inside the delegate run on a thread-pool thread rather than the
+                // The assignments inside the delegate run on the main thread, which is the
                 // UI thread. Any exception they throw is swallowed here.
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     cmbTara.DisplayMemberPath = "Denumire";
                     cmbLocalitate.DisplayMemberPath = "Localitate";
@@ -332,10 +332,10 @@ namespace AppCalatori.Coletarie
                     catch (Exception)
                     {
                         // The server answered, but its reply was not a ResultID, so the local copy
-                        // is removed instead of being kept for resending.
+                        // is kept for resending.
                         dateSelected.IDServer = 0;
                         dateSelected.Culoare = "#74b9ff";
-                        await App.databaseLocal.DeleteDateColete(dateSelected);
+                        await App.databaseLocal.SaveDateColete(dateSelected);
                     }
                 }
                 else
@@ -393,7 +393,7 @@ namespace AppCalatori.Coletarie
                         {
                             item.IDServer = 0;
                             item.Culoare = "#74b9ff";
-                            await App.databaseLocal.DeleteDateColete(item);
+                            await App.databaseLocal.SaveDateColete(item);
                         }
                     }
                     else
@@ -452,13 +452,19 @@ namespace AppCalatori.Coletarie
                 {
                     var connection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                     connection.Open();
+                    try
+                    {
+                        ZebraPrinter printer = ZebraPrinterFactory.GetInstance(connection);
+                        // Returns the path of the label file, or null if building it failed.
+                        // SendFileContents then sends that file's contents.
+                        zpl = CreateZPLBilet(printer.PrinterControlLanguage);
 
-                    ZebraPrinter printer = ZebraPrinterFactory.GetInstance(connection);
-                    // Returns the path of the label file, or null if building it failed.
-                    // SendFileContents then sends that file's contents.
-                    zpl = CreateZPLBilet(printer.PrinterControlLanguage);
-
-                    printer.SendFileContents(zpl);
+                        printer.SendFileContents(zpl);
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
                 }
                 else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                 {

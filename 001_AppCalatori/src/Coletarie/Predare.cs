@@ -171,13 +171,14 @@ namespace AppCalatori.Coletarie
 
                 }
                 // If anything throws above, these lines are skipped and both buttons stay
-                // disabled.
+                // disabled until the catch below enables them.
                 btnSave.IsEnabled = true;
                 btnSendServer.IsEnabled = true;
             }
             catch
             {
-                
+                btnSave.IsEnabled = true;
+                btnSendServer.IsEnabled = true;
             }
         }
 

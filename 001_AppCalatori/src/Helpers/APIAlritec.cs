@@ -94,7 +94,7 @@ namespace AppCalatori.Helpers
             try
             {
                 
-                var client = new RestClient(linkREST + "login/" + user + "/" + password);
+                var client = new RestClient(linkREST + "login/" + Uri.EscapeDataString(user) + "/" + Uri.EscapeDataString(password));
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("cache-control", "no-cache");
                 request.AddHeader("content-type", "application/json");

@@ -248,8 +248,9 @@ namespace AppCalatori.Helpers
                         {
                             // Newlines become commas, so a multi-line address splits into parts.
                             // For example "Str. A 1\nCluj\nRomania" gives three parts: street,
-                            // city and country. Any other count reads parts 1 to 3 and skips the
+                            // city and country. A longer address reads parts 1 to 3 and skips the
                             // first.
+                            // A shorter one leaves the street, town and country unset.
                             var addressParser = possibleAddresses.FirstOrDefault().Replace("\n", ", ").Split(',');
                             if (addressParser.Count() == 3)
                             {
@@ -257,7 +258,7 @@ namespace AppCalatori.Helpers
                                 Constants.LocationGeolocator.Localitate = addressParser[1];
                                 Constants.LocationGeolocator.Tara = addressParser[2];
                             }
-                            else
+                            else if (addressParser.Count() > 3)
                             {
                                 Constants.LocationGeolocator.Strada = addressParser[1];
                                 Constants.LocationGeolocator.Localitate = addressParser[2];

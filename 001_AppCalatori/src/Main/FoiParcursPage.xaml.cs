@@ -47,6 +47,7 @@ namespace AppCalatori.Main
             }
             catch (Exception ex)
             {
+                await DisplayAlert(AppResources.Error, AppResources.UnknownError + ex.Message, "Ok");
             }
         }
 

@@ -49,7 +49,7 @@ namespace AppCalatori.Main
             }
             catch (Exception ex)
             {
-
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
             }
         }
 
@@ -72,13 +72,14 @@ namespace AppCalatori.Main
                         }
                         else
                         {
-                            var reslogin = APIAlritec.MethodGet("login", "username=" + Constants.UserData.UserCode +"&password=" + Constants.UserData.Password);
+                            var reslogin = APIAlritec.MethodGet("login", "username=" + Uri.EscapeDataString(Constants.UserData.UserCode) + "&password=" + Uri.EscapeDataString(Constants.UserData.Password));
                             if (reslogin.IsError == false && !string.IsNullOrEmpty(reslogin.Result))
                             {
                                 if (reslogin.Result.ToString().ToLower().Contains("eroare"))
                                 {
                                     var getLogResult = JsonConvert.DeserializeObject<EroareSalvare>(reslogin.Result);
                                     await DisplayAlert(Resx.AppResources.Error, getLogResult.Eroare, "Ok");
+                                    Application.Current.MainPage = new NavigationPage(new LoginPage());
                                     return;
                                 }
                                 reslogin.Result.Split('^');

@@ -346,9 +346,9 @@ namespace AppCalatori.Sofer
                 Constants.ObservableSoferi[index] = swipedSofer;
                 BindListview();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert(Resx.AppResources.Error, Resx.AppResources.UnknownError + ex.Message, "Ok");
             }
         }
 
@@ -377,9 +377,9 @@ namespace AppCalatori.Sofer
                 Constants.ObservableSoferi[index] = swipedSofer;
                 BindListview();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert(Resx.AppResources.Error, Resx.AppResources.UnknownError + ex.Message, "Ok");
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Media.MediaPlayer: plays a sound by printing `[sound] <asset name>` on
-// standard output.
+// standard output; the sound has then played to its end (Completion).
 using System;
 using System.IO;
 using Java.IO;
@@ -12,6 +12,8 @@ namespace Android.Media
         bool prepared;
 
         public event EventHandler Prepared;
+
+        public event EventHandler Completion;
 
         public void SetDataSource(FileDescriptor fd, long offset, long length)
         {
@@ -35,6 +37,14 @@ namespace Android.Media
             if (!prepared)
                 throw new InvalidOperationException("The player is not prepared.");
             System.Console.WriteLine("[sound] " + source.Name);
+            Completion?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Frees the player; it can play nothing after this.</summary>
+        public void Release()
+        {
+            source = null;
+            prepared = false;
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Zebra SDK's Zebra.Sdk.Comm.Connection: a link to a printer, opened by the caller; the
-// printer object sends its data through it.
+// Stand-in for the Zebra SDK's Zebra.Sdk.Comm.Connection: a link to a printer, opened and closed by the
+// caller; the printer object sends its data through it.
 namespace Zebra.Sdk.Comm
 {
     public interface Connection
@@ -8,5 +8,7 @@ namespace Zebra.Sdk.Comm
 
         /// <summary>Sends bytes to the printer.</summary>
         void Write(byte[] data);
+
+        void Close();
     }
 }

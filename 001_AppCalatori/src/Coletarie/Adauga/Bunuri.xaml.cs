@@ -57,7 +57,7 @@ namespace AppCalatori.Coletarie.Adauga
         {
             try
             {
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     // These fixed lists are what CreateData later reads back through
                     // SelectedItem.ToString().
@@ -300,6 +300,7 @@ namespace AppCalatori.Coletarie.Adauga
                         if (CreateData())
                         {
                             List<double> greutateFinala = new List<double>();
+                            createSave.TextGreutate = null;
                             // Per-piece weights are asked for only when there is more than one
                             // piece. A single piece keeps the weight typed in the form.
                             if (createSave.Bucati > 1)
@@ -383,6 +384,9 @@ namespace AppCalatori.Coletarie.Adauga
                                     // On success the body carries the new waybill ID, which is
                                     // used to fetch the full waybill info.
                                     var getResultIdString = Newtonsoft.Json.JsonConvert.DeserializeObject<ResultID>(postDataResult.Result);
+                                    // The waybill exists on the server from here on, so its ID is kept
+                                    // at once and a failure below cannot lead to posting it again.
+                                    createSave.ID = getResultIdString.ID;
                                     var parametersAWB = "id=" + getResultIdString.ID;
                                     var selectedAWB = APIAlritec.MethodGet("getawbinfo", parametersAWB);
                                     this.barcodeInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWBInfo>(selectedAWB.Result);
@@ -503,11 +507,18 @@ namespace AppCalatori.Coletarie.Adauga
                             //ZEBRA
                             var connectionBluetooth = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                             connectionBluetooth.Open();
-                            var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
-                            // The label is built for the control language the connected printer
-                            // reports.
-                            printerString = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
-                            printer.SendFileContents(printerString);
+                            try
+                            {
+                                var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
+                                // The label is built for the control language the connected printer
+                                // reports.
+                                printerString = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
+                                printer.SendFileContents(printerString);
+                            }
+                            finally
+                            {
+                                connectionBluetooth.Close();
+                            }
                         }
                         else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                         {
@@ -573,9 +584,16 @@ namespace AppCalatori.Coletarie.Adauga
                         // The connection must be opened before ZebraPrinterFactory can query the
                         // printer.
                         connectionBluetooth.Open();
-                                var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
-                                printerString = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
-                                printer.SendFileContents(printerString);
+                                try
+                                {
+                                    var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
+                                    printerString = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
+                                    printer.SendFileContents(printerString);
+                                }
+                                finally
+                                {
+                                    connectionBluetooth.Close();
+                                }
                             }
                             else
                             {

@@ -72,7 +72,7 @@ namespace AppCalatori.Coletarie.Adauga
         {
             try
             {
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     cmbTaraDestinatar.DisplayMemberPath = "Denumire";
                     cmbTaraDestinatar.DataSource = Constants.ObservableCollectionTariColetarie;
@@ -347,7 +347,7 @@ namespace AppCalatori.Coletarie.Adauga
         /// <summary>
         /// This relies on ValidateData having passed, because the country cast assumes a selected
         /// item. County and town are written only when selected; otherwise their earlier values in
-        /// createSave are kept.
+        /// createSave are cleared for the county and kept for the town.
         /// </summary>
         public void CreateData()
         {
@@ -361,6 +361,11 @@ namespace AppCalatori.Coletarie.Adauga
                 {
                     createSave.JudetDestinatar = ((JudeteColetarie)cmbJudetDestinatar.SelectedItem).Denumire;
                     createSave.JudetDestinatarID = ((JudeteColetarie)cmbJudetDestinatar.SelectedItem).ID;
+                }
+                else
+                {
+                    createSave.JudetDestinatar = null;
+                    createSave.JudetDestinatarID = 0;
                 }
                 if (cmbOrasDestinatar.SelectedIndex != -1)
                 {

@@ -68,7 +68,7 @@ namespace AppCalatori.Coletarie.Adauga
         {
             try
             {
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     cmbTara.DisplayMemberPath = "Denumire";
                     cmbJudet.DisplayMemberPath = "Denumire";
@@ -327,11 +327,16 @@ namespace AppCalatori.Coletarie.Adauga
                 createSave.Tara = ((TariColetarie)cmbTara.SelectedItem).Denumire;
                 createSave.TaraID = ((TariColetarie)cmbTara.SelectedItem).Id;
                 // County and town are copied only when selected; otherwise the earlier values in
-                // createSave stay as they were.
+                // createSave are cleared for the county and kept for the town.
                 if (cmbJudet.SelectedIndex != -1)
                 {
                     createSave.Judet = ((JudeteColetarie)cmbJudet.SelectedItem).Denumire;
                     createSave.JudetID = ((JudeteColetarie)cmbJudet.SelectedItem).ID;
+                }
+                else
+                {
+                    createSave.Judet = null;
+                    createSave.JudetID = 0;
                 }
                 if (cmbOras.SelectedIndex != -1)
                 {

@@ -92,9 +92,16 @@ namespace AppCalatori.Coletarie.Adauga
                 {
                     Connection zebraPrinterConnection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                     zebraPrinterConnection.Open();
-                    var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
-                    fileZPL = await CreateZPLRaportColete(printer.PrinterControlLanguage);
-                    printer.SendFileContents(fileZPL);
+                    try
+                    {
+                        var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
+                        fileZPL = await CreateZPLRaportColete(printer.PrinterControlLanguage);
+                        printer.SendFileContents(fileZPL);
+                    }
+                    finally
+                    {
+                        zebraPrinterConnection.Close();
+                    }
                 }
                 else
                 {
@@ -268,9 +275,16 @@ namespace AppCalatori.Coletarie.Adauga
                     {
                         Connection zebraPrinterConnection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                         zebraPrinterConnection.Open();
-                        var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
-                        fileZPL = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, awb, swipedData);
-                        printer.SendFileContents(fileZPL);
+                        try
+                        {
+                            var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
+                            fileZPL = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, awb, swipedData);
+                            printer.SendFileContents(fileZPL);
+                        }
+                        finally
+                        {
+                            zebraPrinterConnection.Close();
+                        }
                     }
                     else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                     {
@@ -319,9 +333,16 @@ namespace AppCalatori.Coletarie.Adauga
                     {
                         Connection zebraPrinterConnection = DependencyService.Get<IFileHelper>().GetBluetoothConnection(Constants.BluetoothDevicesData.Address);
                         zebraPrinterConnection.Open();
-                        var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
-                        fileZPL = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, awb, swipedData);
-                        printer.SendFileContents(fileZPL);
+                        try
+                        {
+                            var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
+                            fileZPL = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, awb, swipedData);
+                            printer.SendFileContents(fileZPL);
+                        }
+                        finally
+                        {
+                            zebraPrinterConnection.Close();
+                        }
                     }
                     else if (Constants.BluetoothDevicesData.Name.Contains("BTSPP"))
                     {

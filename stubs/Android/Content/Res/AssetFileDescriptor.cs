@@ -16,5 +16,10 @@ namespace Android.Content.Res
         public long StartOffset { get; }
 
         public long Length { get; }
+
+        /// <summary>Closes the descriptor; the asset's file stays as it is.</summary>
+        public void Close()
+        {
+        }
     }
 }
