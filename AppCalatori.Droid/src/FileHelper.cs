@@ -55,16 +55,16 @@ namespace AppCalatori.Droid
 
                 // Both filters are ordinal and case-sensitive. A bonded device whose name contains
                 // "ZEBRA" wins over one whose name starts with "BTSPP".
-                const string ZEBRA_NAME_FILTER_1 = "ZEBRA";
-                const string ZEBRA_NAME_FILTER_2 = "BTSPP";
+                const string ZEBRA_NAME_FILTER = "ZEBRA";
+                const string BTSPP_NAME_FILTER = "BTSPP";
                 
 
                 
                 // Get the named printer from the bonded paired devices list.
-                BluetoothDevice device = adapter.BondedDevices.Where(bd => bd.Name.Contains(ZEBRA_NAME_FILTER_1)).FirstOrDefault();
+                BluetoothDevice device = adapter.BondedDevices.Where(bd => bd.Name.Contains(ZEBRA_NAME_FILTER)).FirstOrDefault();
                 if (device == null)
                 {
-                    device = adapter.BondedDevices.Where(bd => bd.Name.StartsWith(ZEBRA_NAME_FILTER_2)).FirstOrDefault();
+                    device = adapter.BondedDevices.Where(bd => bd.Name.StartsWith(BTSPP_NAME_FILTER)).FirstOrDefault();
 
                     if (device == null)
                     {
@@ -73,8 +73,8 @@ namespace AppCalatori.Droid
                 }
                 // The result is caret-separated: "OK^address^name" on success, or "ERR^message"
                 // otherwise. A device name containing '^' would add an extra field.
-                string sss = "OK^" + device.Address + "^" + device.Name;
-                return sss;
+                string rezultatImprimanta = "OK^" + device.Address + "^" + device.Name;
+                return rezultatImprimanta;
             }
             catch (Exception exc)
             {
@@ -128,7 +128,7 @@ namespace AppCalatori.Droid
         /// Prints one travel ticket. It returns false on any exception, and true once PRINT and
         /// closeport have been sent.
         /// </summary>
-        public bool CreateBiletBTSPP(BiletEmis dateCursa, string strop, string bluetoothAddresss)
+        public bool CreateBiletBTSPP(BiletEmis dateCursa, string numeOperator, string bluetoothAddresss)
         {
             try
             {
@@ -215,18 +215,18 @@ namespace AppCalatori.Droid
                 currentPosition += 25;
                 bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"2\", 0,1,1, \"Bilet DUS/INTORS:\"\r\n");
 
-                string ntrue = "";
+                string textDusIntors = "";
                 // Only the value 1 prints DA; every other value, including 0 or anything
                 // unexpected, prints NU.
                 if (dateCursa.RoundTrip == 1)
                 {
-                    ntrue = "DA";
+                    textDusIntors = "DA";
                 }
                 else
                 {
-                    ntrue = "NU";
+                    textDusIntors = "NU";
                 }
-                bt.sendcommand("TEXT 400," + currentPosition.ToString() + ",\"2\", 0,1,1, \"" + ntrue + "\"\r\n");
+                bt.sendcommand("TEXT 400," + currentPosition.ToString() + ",\"2\", 0,1,1, \"" + textDusIntors + "\"\r\n");
 
                 currentPosition += 40;
                 bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"1\", 0,1,1, \"Adresa inbarcare:\"\r\n");
@@ -259,7 +259,7 @@ namespace AppCalatori.Droid
                 // instead.
                 bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"1\", 0,1,1, \"Data si ora : " + DateTime.Now.ToString() + "\"\r\n");
                 currentPosition += 25;
-                bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"1\", 0,1,1, \"Operator: " + strop + "\"\r\n");
+                bt.sendcommand("TEXT 115," + currentPosition.ToString() + ",\"1\", 0,1,1, \"Operator: " + numeOperator + "\"\r\n");
 
                 // PRINT 1,1 prints one set of one copy of the image built since CLS.
                 bt.sendcommand("PRINT 1,1\r\n");

@@ -25,7 +25,7 @@ namespace AppCalatori.Helpers
         /// </summary>
         Connection GetBluetoothConnection(string macAddress);
         string GetVersion();
-        bool CreateBiletBTSPP (BiletEmis dateCursa, string strop, string bluetoothAddresss);
+        bool CreateBiletBTSPP (BiletEmis dateCursa, string numeOperator, string bluetoothAddresss);
         bool CreateListColeteBTSPP(ObservableCollection<DateColete> dataList, string username, bool isIntrare, string bluetoothAddresss);
         Task<bool> CreateAWBBTSPP(SaveAddColet dateColet, string bluetoothAddresss, AWBInfo barcodeList);
         Task<bool> CreateRecepitBTSPP(SaveAddColet dateColet, string bluetoothAddresss, AWBInfo barcodeList);
