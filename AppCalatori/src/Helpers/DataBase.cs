@@ -336,14 +336,14 @@ namespace AppCalatori.Helpers
 
             // This query returns every driving record for the sheet, ended or still open. A driver
             // with any record at all is therefore shown as having driven.
-            List<Condus> conducatori = await GetCondusByFPEnded(NrFP);
+            List<Condus> inregistrariCondus = await GetCondusByFPEnded(NrFP);
 
             foreach (var oneData in listData)
             {
                 // Red is the default colour. It changes to green only if a record with this
                 // driver's CNP exists on the sheet.
                 oneData.BkcColor = "#d63031";
-                if (conducatori.Where(rs => rs.SoferCNP == oneData.CNP).FirstOrDefault() != null)
+                if (inregistrariCondus.Where(rs => rs.SoferCNP == oneData.CNP).FirstOrDefault() != null)
                 {
                     oneData.BkcColor = "#1dd1a1";
                 }

@@ -112,13 +112,13 @@ namespace AppCalatori.Helpers
             {
                 // Replaced on every call, so a failed lookup clears any printer found earlier.
                 Constants.BluetoothDevicesData = new BluetoothDevicesClass();
-                var bluetoothDevices = DependencyService.Get<IFileHelper>().GetPrinter().Split('^');
-                if (bluetoothDevices != null && bluetoothDevices[0] != "ERR")
+                var partiImprimanta = DependencyService.Get<IFileHelper>().GetPrinter().Split('^');
+                if (partiImprimanta != null && partiImprimanta[0] != "ERR")
                 {
-                    foreach (var oneData in bluetoothDevices)
+                    foreach (var oneData in partiImprimanta)
                     {
-                        Constants.BluetoothDevicesData.Address = bluetoothDevices[1];
-                        Constants.BluetoothDevicesData.Name = bluetoothDevices[2];
+                        Constants.BluetoothDevicesData.Address = partiImprimanta[1];
+                        Constants.BluetoothDevicesData.Name = partiImprimanta[2];
                     }
                 }
             }
@@ -136,8 +136,8 @@ namespace AppCalatori.Helpers
         {
             try
             {
-                string endPoint = "https://booking.example/csp/booking/webServices.WebAPI.interface.cls";
-                var endpoint = new EndpointAddress(endPoint);
+                string adresaServiciu = "https://booking.example/csp/booking/webServices.WebAPI.interface.cls";
+                var endpoint = new EndpointAddress(adresaServiciu);
                 var binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport)
                 {
                     Name = "basicHttpBinding",
@@ -182,10 +182,10 @@ namespace AppCalatori.Helpers
                                 {
                                     // Carries over IDMobile from the row already stored for this
                                     // station, so the saved record keeps its local identity.
-                                    var localLocal = localitatiLocal.FirstOrDefault(rs => rs.LocalitateID == createLocatie.LocalitateID);
-                                    if (localLocal != null)
+                                    var localitateSalvata = localitatiLocal.FirstOrDefault(rs => rs.LocalitateID == createLocatie.LocalitateID);
+                                    if (localitateSalvata != null)
                                     {
-                                        createLocatie.IDMobile = localLocal.IDMobile;
+                                        createLocatie.IDMobile = localitateSalvata.IDMobile;
                                     }
                                 }
                                 // A station downloaded again replaces its earlier entry in the list.
@@ -251,18 +251,18 @@ namespace AppCalatori.Helpers
                             // city and country. A longer address reads parts 1 to 3 and skips the
                             // first.
                             // A shorter one leaves the street, town and country unset.
-                            var addressParser = possibleAddresses.FirstOrDefault().Replace("\n", ", ").Split(',');
-                            if (addressParser.Count() == 3)
+                            var partiAdresa = possibleAddresses.FirstOrDefault().Replace("\n", ", ").Split(',');
+                            if (partiAdresa.Count() == 3)
                             {
-                                Constants.LocationGeolocator.Strada = addressParser[0];
-                                Constants.LocationGeolocator.Localitate = addressParser[1];
-                                Constants.LocationGeolocator.Tara = addressParser[2];
+                                Constants.LocationGeolocator.Strada = partiAdresa[0];
+                                Constants.LocationGeolocator.Localitate = partiAdresa[1];
+                                Constants.LocationGeolocator.Tara = partiAdresa[2];
                             }
-                            else if (addressParser.Count() > 3)
+                            else if (partiAdresa.Count() > 3)
                             {
-                                Constants.LocationGeolocator.Strada = addressParser[1];
-                                Constants.LocationGeolocator.Localitate = addressParser[2];
-                                Constants.LocationGeolocator.Tara = addressParser[3];
+                                Constants.LocationGeolocator.Strada = partiAdresa[1];
+                                Constants.LocationGeolocator.Localitate = partiAdresa[2];
+                                Constants.LocationGeolocator.Tara = partiAdresa[3];
                             }
                         }
                         return true;
@@ -288,17 +288,17 @@ namespace AppCalatori.Helpers
         {
             try
             {
-                var getAllTari = APIAlritec.MethodGet("tari");
+                var tariResult = APIAlritec.MethodGet("tari");
                 var judeteResult = APIAlritec.MethodGet("judete");
                 var localitatiResult = APIAlritec.MethodGet("localitati");
                 var autoResult = APIAlritec.MethodGet("auto");
                 var soferiResult = APIAlritec.MethodGet("soferi");
                 var firmabiletResult = APIAlritec.MethodGet("firmabilet");
-                if (!getAllTari.IsError && getAllTari.Result != null)
+                if (!tariResult.IsError && tariResult.Result != null)
                 {
                     try
                     {
-                        var tariData = JsonConvert.DeserializeObject<TariColetarieClassMain>(getAllTari.Result);
+                        var tariData = JsonConvert.DeserializeObject<TariColetarieClassMain>(tariResult.Result);
                         var tariLocal = await App.databaseLocal.GetTariColetarie();
                         // The local IDMobile is carried over by server Id for every list below, so
                         // repeated downloads keep the same local identities.
@@ -353,20 +353,20 @@ namespace AppCalatori.Helpers
                     try
                     {
                         var localitatiData = JsonConvert.DeserializeObject<LocalitatiColetarieClassMain>(localitatiResult.Result);
-                        var colectiLocal = await App.databaseLocal.GetLocalitatiColetarie();
+                        var localitatiColetarieLocal = await App.databaseLocal.GetLocalitatiColetarie();
                         foreach (var oneData in localitatiData.Children)
                         {
-                            var createColect = new LocalitatiColetarie();
-                            var colectLocal1 = colectiLocal.Where(rs => rs.ID == oneData.ID).FirstOrDefault();
-                            if (colectLocal1 != null)
+                            var createLocalitateColetarie = new LocalitatiColetarie();
+                            var localitateColetarieLocal = localitatiColetarieLocal.Where(rs => rs.ID == oneData.ID).FirstOrDefault();
+                            if (localitateColetarieLocal != null)
                             {
-                                createColect.IDMobile = colectLocal1.IDMobile;
+                                createLocalitateColetarie.IDMobile = localitateColetarieLocal.IDMobile;
                             }
-                            createColect.ID = oneData.ID;
-                            createColect.IDTara = oneData.IDTara;
-                            createColect.IDJudet = oneData.IDJudet;
-                            createColect.Localitate = oneData.Localitate;
-                            await App.databaseLocal.SaveLocalitatiColetarie(createColect);
+                            createLocalitateColetarie.ID = oneData.ID;
+                            createLocalitateColetarie.IDTara = oneData.IDTara;
+                            createLocalitateColetarie.IDJudet = oneData.IDJudet;
+                            createLocalitateColetarie.Localitate = oneData.Localitate;
+                            await App.databaseLocal.SaveLocalitatiColetarie(createLocalitateColetarie);
                         }
                         Constants.ObservableLocalitatiColetarie = await App.databaseLocal.GetLocalitatiColetarie();
                     }
@@ -568,8 +568,8 @@ namespace AppCalatori.Helpers
                     }
                     // The whole ZPL text is encoded as UTF-8 before writing, so non-ASCII
                     // characters in names and addresses pass through as multi-byte sequences.
-                    var cpclData = Encoding.UTF8.GetBytes(tmpHeader);
-                    tempFileStream.Write(cpclData, 0, cpclData.Length);
+                    var octetiZPL = Encoding.UTF8.GetBytes(tmpHeader);
+                    tempFileStream.Write(octetiZPL, 0, octetiZPL.Length);
                     tempFileStream.Flush();
                 }
                 System.IO.FileInfo file1 = new System.IO.FileInfo(tempFilePath);
@@ -586,7 +586,7 @@ namespace AppCalatori.Helpers
         /// Builds a single ZPL receipt covering every barcode and returns the file's full path, or
         /// null on failure. As in CreateAWBZPL, weight row i belongs to barcode i.
         /// </summary>
-        public static async Task<string> CreateZPLColet(PrinterLanguage printerLanguage, AWBInfo barcodeList, SaveAddColet createSave)
+        public static async Task<string> CreateZPLChitanta(PrinterLanguage printerLanguage, AWBInfo barcodeList, SaveAddColet createSave)
         {
             try
             {
@@ -716,8 +716,8 @@ namespace AppCalatori.Helpers
                     }
              
 
-                    var cpclData = Encoding.UTF8.GetBytes(tmpHeader);
-                    tempFileStream.Write(cpclData, 0, cpclData.Length);
+                    var octetiZPL = Encoding.UTF8.GetBytes(tmpHeader);
+                    tempFileStream.Write(octetiZPL, 0, octetiZPL.Length);
                     tempFileStream.Flush();
                 }
                 System.IO.FileInfo file1 = new System.IO.FileInfo(tempFilePath);

@@ -587,7 +587,7 @@ namespace AppCalatori.Coletarie.Adauga
                                 try
                                 {
                                     var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
-                                    printerString = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
+                                    printerString = await FunctionHelper.CreateZPLChitanta(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
                                     printer.SendFileContents(printerString);
                                 }
                                 finally

@@ -336,7 +336,7 @@ namespace AppCalatori.Coletarie.Adauga
                         try
                         {
                             var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(zebraPrinterConnection);
-                            fileZPL = await FunctionHelper.CreateZPLColet(printer.PrinterControlLanguage, awb, swipedData);
+                            fileZPL = await FunctionHelper.CreateZPLChitanta(printer.PrinterControlLanguage, awb, swipedData);
                             printer.SendFileContents(fileZPL);
                         }
                         finally
