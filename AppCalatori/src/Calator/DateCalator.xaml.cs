@@ -22,7 +22,7 @@ namespace AppCalatori.Calator
 			InitializeComponent();
             dateBilet = DateBilet;
             foiParcurs = fParcurs;
-            Translate();
+            ColoreazaAvertizari();
             SetDefault();
         }
 
@@ -51,10 +51,10 @@ namespace AppCalatori.Calator
         {
             try
             {
-                List<string> ticketTypes = new List<string>();
-                ticketTypes.Add("Masculin");
-                ticketTypes.Add("Feminin");
-                entrySex.DataSource = ticketTypes;
+                List<string> optiuniSex = new List<string>();
+                optiuniSex.Add("Masculin");
+                optiuniSex.Add("Feminin");
+                entrySex.DataSource = optiuniSex;
                 entrySex.SelectedIndex = 0;
             }
             catch (Exception)
@@ -67,7 +67,7 @@ namespace AppCalatori.Calator
         /// Sets the helper text of the four required fields to red; whether it is shown is toggled
         /// elsewhere.
         /// </summary>
-        public void Translate()
+        public void ColoreazaAvertizari()
         {
             tilNume.HelperLabelStyle.Color = Color.Red;
             tilDataNasterii.HelperLabelStyle.Color = Color.Red;
@@ -187,16 +187,16 @@ namespace AppCalatori.Calator
                         // message contains "timed out", which the catch below turns into another
                         // pass of the loop, so the whole body, validation and string building
                         // included, runs again up to three times.
-                        string responseGetAgent = client.saveTicket(comanda, bilet, bilete, "<WEBSERVICE_USER>", "<WEBSERVICE_PASSWORD>");
-                        if (responseGetAgent != null)
+                        string raspunsSaveTicket = client.saveTicket(comanda, bilet, bilete, "<WEBSERVICE_USER>", "<WEBSERVICE_PASSWORD>");
+                        if (raspunsSaveTicket != null)
                         {
-                            XDocument documentResult = XDocument.Parse(responseGetAgent);
-                            var ddd = documentResult.Root.Value;
+                            XDocument documentResult = XDocument.Parse(raspunsSaveTicket);
+                            var mesajEroare = documentResult.Root.Value;
                             // Any response whose text contains "Error" is treated as a failure,
                             // and the message shown is the root's text with that word removed.
                             if (documentResult.ToString().Contains("Error"))
                             {
-                                await DisplayAlert(AppResources.Error, ddd.Replace("Error", ""), "renunta");
+                                await DisplayAlert(AppResources.Error, mesajEroare.Replace("Error", ""), "renunta");
                             }
                             else
                             {

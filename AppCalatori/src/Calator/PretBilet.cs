@@ -193,12 +193,12 @@ namespace AppCalatori.Calator
 						var data = service.ratesPromosDiscounts (date, SelectieBilet.OrasPlecare.LocalitateID, SelectieBilet.OrasSosire.LocalitateID, LinieData.ID, dusIntors, "YOUR_SERVICE_USER", "YOUR_SERVICE_PASSWORD");
 						service.Close ();
 						if (data != null) {
-							var xx = XDocument.Parse (data);
-							string msgDescription = xx.Root.Value;
+							var documentXml = XDocument.Parse (data);
+							string msgDescription = documentXml.Root.Value;
 							// The whole response text is searched, so any element or value
 							// containing "Error" counts as a failure. The sections are then
 							// hidden, and NextStep reads that as there being no valid fare.
-							if (xx.ToString ().Contains ("Error")) {
+							if (documentXml.ToString ().Contains ("Error")) {
 								datePlecare.IsVisible = false;
 								dateSosire.IsVisible = false;
 								pretData.IsVisible = false;
@@ -208,7 +208,7 @@ namespace AppCalatori.Calator
 								dateSosire.IsVisible = true;
 								pretData.IsVisible = true;
 								var discountsMainList = new List<Discount> ();
-								XElement discounts = xx.Root.Element ("discounts");
+								XElement discounts = documentXml.Root.Element ("discounts");
 								var descriptionElements = discounts.Elements ("description").ToArray ();
 								var procentElements = discounts.Elements ("percentage").ToArray ();
 
@@ -226,8 +226,8 @@ namespace AppCalatori.Calator
 								cmbReducere.DataSource = discountsMainList;
 								// noOfLegs comes from the service and is passed on unchanged with
 								// the ticket.
-								noOfLegs = int.Parse (xx.Root.Element ("noOfLegs").Value);
-								XElement rate = xx.Root.Element ("rate");
+								noOfLegs = int.Parse (documentXml.Root.Element ("noOfLegs").Value);
+								XElement rate = documentXml.Root.Element ("rate");
 
 								lblOrasPlecare.Text = rate.Element ("route").Element ("departure").Element ("city").Value;
 								lblOrasSosire.Text = rate.Element ("route").Element ("arrival").Element ("city").Value;

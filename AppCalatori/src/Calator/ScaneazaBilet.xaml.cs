@@ -226,7 +226,7 @@ namespace AppCalatori.Calator
                 {
                     // The filter is set again on every keystroke because the list source is
                     // replaced each time the page rebinds.
-                    listBilete.DataSource.Filter = FilterContacts;
+                    listBilete.DataSource.Filter = FiltreazaLista;
                     listBilete.DataSource.RefreshFilter();
                 }
             }
@@ -236,7 +236,7 @@ namespace AppCalatori.Calator
 
         }
 
-        private bool FilterContacts(object obj)
+        private bool FiltreazaLista(object obj)
         {
             // A null search text lets every item through. Matching ignores case and checks the
             // ticket number or the passenger name, with a missing name treated as empty.
@@ -244,9 +244,9 @@ namespace AppCalatori.Calator
             {
                 return true;
             }
-            var dataobj = obj as Calatori;
+            var calatorFiltrat = obj as Calatori;
 
-            if (dataobj.Bilet.ToString().ToLower().Contains(entrySearch.Text.ToLower()) || (dataobj.Calator ?? "").ToString().ToLower().Contains(entrySearch.Text.ToLower()))
+            if (calatorFiltrat.Bilet.ToString().ToLower().Contains(entrySearch.Text.ToLower()) || (calatorFiltrat.Calator ?? "").ToString().ToLower().Contains(entrySearch.Text.ToLower()))
             {
                 return true;
             }

@@ -209,7 +209,7 @@ namespace AppCalatori.Main
             {
                 if (this.listFoiParcurs.DataSource != null)
                 {
-                    this.listFoiParcurs.DataSource.Filter = FilterContacts;
+                    this.listFoiParcurs.DataSource.Filter = FiltreazaLista;
                     this.listFoiParcurs.DataSource.RefreshFilter();
                 }
             }
@@ -219,7 +219,7 @@ namespace AppCalatori.Main
             }
         }
 
-        private bool FilterContacts(object obj)
+        private bool FiltreazaLista(object obj)
         {
             // With no search text, every sheet matches. An empty string also matches everything,
             // because Contains("") is true.
@@ -258,15 +258,15 @@ namespace AppCalatori.Main
             {
                 try
                 {
-                    string[] dataWritedMasina;
+                    string[] partiIntroduse;
                     if (result.Contains("/"))
                     {
 
                         // With the prompt's example "1.2.4850/SB-11-PBX" this gives ["1.2.4850",
                         // "SB-11-PBX"]. Input such as "x/" gives an empty second part, which is
                         // reported as a missing car.
-                        dataWritedMasina = result.Split(new char[] { '/' });
-                        if (string.IsNullOrEmpty(dataWritedMasina[1]))
+                        partiIntroduse = result.Split(new char[] { '/' });
+                        if (string.IsNullOrEmpty(partiIntroduse[1]))
                         {
                             await DisplayAlert(AppResources.Roadmap, AppResources.CarNotInserted, "Ok");
                             return;
@@ -274,8 +274,8 @@ namespace AppCalatori.Main
                     }
                     else if (result.Contains("|"))
                     {
-                        dataWritedMasina = result.Split(new char[] { '|' });
-                        if (string.IsNullOrEmpty(dataWritedMasina[1]))
+                        partiIntroduse = result.Split(new char[] { '|' });
+                        if (string.IsNullOrEmpty(partiIntroduse[1]))
                         {
                             await DisplayAlert(AppResources.Roadmap, AppResources.CarNotInserted, "Ok");
                             return;
@@ -291,13 +291,13 @@ namespace AppCalatori.Main
                     string[] FP = null;
                     // Three or more parts follow the scanned layout, where the sheet number is in
                     // part 1 and the car in part 2. Two parts mean sheet number first, then car.
-                    if (dataWritedMasina.Count() > 2) 
+                    if (partiIntroduse.Count() > 2) 
                     { 
-                        FP = dataWritedMasina[1].Split('.');
+                        FP = partiIntroduse[1].Split('.');
                     }
                     else
                     {
-                        FP = dataWritedMasina[0].Split('.');
+                        FP = partiIntroduse[0].Split('.');
                     }
                     // The sheet number must have at least three '.'-separated groups. "1.2.4850"
                     // splits into ["1", "2", "4850"]. With fewer groups the index throws and the
@@ -308,13 +308,13 @@ namespace AppCalatori.Main
                         return;
                     }
 
-                    if (dataWritedMasina.Count() > 2)
+                    if (partiIntroduse.Count() > 2)
                     {
-                        await CheckFP(dataWritedMasina[1], dataWritedMasina[2]);
+                        await CheckFP(partiIntroduse[1], partiIntroduse[2]);
                     }
                     else
                     {
-                        await CheckFP(dataWritedMasina[0], dataWritedMasina[1]);
+                        await CheckFP(partiIntroduse[0], partiIntroduse[1]);
                     }
                 }
                 catch (Exception ex)
@@ -376,8 +376,8 @@ namespace AppCalatori.Main
         {
             try
             {
-                var isTransport = await DisplayActionSheet(AppResources.Travellers, AppResources.Cancel, null, AppResources.IssueTicket, AppResources.ScanTicket);
-                if (isTransport == AppResources.IssueTicket)
+                var optiuneAleasa = await DisplayActionSheet(AppResources.Travellers, AppResources.Cancel, null, AppResources.IssueTicket, AppResources.ScanTicket);
+                if (optiuneAleasa == AppResources.IssueTicket)
                 {
                     try
                     {
@@ -403,7 +403,7 @@ namespace AppCalatori.Main
                         await DisplayAlert(AppResources.Error, AppResources.UnknownError + ex.Message, "Ok");
                     }
                 }
-                else if (isTransport == AppResources.ScanTicket)
+                else if (optiuneAleasa == AppResources.ScanTicket)
                 {
                     await Navigation.PushAsync(new Calator.ScaneazaBilet(swipedFoaie));
                 }
@@ -460,8 +460,8 @@ namespace AppCalatori.Main
                             await App.databaseLocal.SaveFoaieParcurs(oneData);
                         }
                     }
-                        var SoferiSer = await App.databaseLocal.GetSoferiByFPOnly(oneData.NrFP);
-                    foreach (var oneSofer in SoferiSer)
+                        var soferiFoaie = await App.databaseLocal.GetSoferiByFPOnly(oneData.NrFP);
+                    foreach (var oneSofer in soferiFoaie)
                     {
                         // Only drivers with no name yet are checked against the server. A driver
                         // who was filled in once is never looked up again.
@@ -489,18 +489,18 @@ namespace AppCalatori.Main
                                 await DisplayAlert(AppResources.Error, AppResources.DontFindDriver, "OK");
                             }
                         }
-                        var Condurii = await App.databaseLocal.GetCondusBySofer(oneData.NrFP, oneSofer.ID);
+                        var listaCondus = await App.databaseLocal.GetCondusBySofer(oneData.NrFP, oneSofer.ID);
 
 
-                        foreach (var oneCondus in Condurii)
+                        foreach (var oneCondus in listaCondus)
                         {
                             // IDServer 0 marks a start that has not been sent yet. Whatever
                             // UpdateStartCondus returns is stored, so a 0 result leaves the period
                             // to be retried on the next sync.
                             if (oneCondus.IDServer == 0)
                             {
-                                var existaCondusInServer = APIAlritec.UpdateStartCondus(oneCondus);
-                                oneCondus.IDServer = existaCondusInServer;
+                                var idServerStart = APIAlritec.UpdateStartCondus(oneCondus);
+                                oneCondus.IDServer = idServerStart;
                                 await App.databaseLocal.SaveCondus(oneCondus);
                             }
                             // An end is sent only once the start has a server ID, the driving
@@ -509,8 +509,8 @@ namespace AppCalatori.Main
                             // pass, a period can get both in one run.
                             if (oneCondus.IDServer > 0 && oneCondus.IDServerEND == 0 && oneCondus.EndDrive != DateTime.MinValue)
                             {
-                                var existaCondusInServerEND = APIAlritec.UpdateEndCondus(oneCondus);
-                                oneCondus.IDServerEND = existaCondusInServerEND;
+                                var idServerEnd = APIAlritec.UpdateEndCondus(oneCondus);
+                                oneCondus.IDServerEND = idServerEnd;
                                 await App.databaseLocal.SaveCondus(oneCondus);
                             }
                         }

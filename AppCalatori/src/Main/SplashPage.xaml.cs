@@ -77,15 +77,15 @@ namespace AppCalatori.Main
                             {
                                 if (reslogin.Result.ToString().ToLower().Contains("eroare"))
                                 {
-                                    var getLogResult = JsonConvert.DeserializeObject<EroareSalvare>(reslogin.Result);
-                                    await DisplayAlert(Resx.AppResources.Error, getLogResult.Eroare, "Ok");
+                                    var eroareLogin = JsonConvert.DeserializeObject<EroareSalvare>(reslogin.Result);
+                                    await DisplayAlert(Resx.AppResources.Error, eroareLogin.Eroare, "Ok");
                                     Application.Current.MainPage = new NavigationPage(new LoginPage());
                                     return;
                                 }
                                 reslogin.Result.Split('^');
-                                var getLogResult2 = JsonConvert.DeserializeObject<ResultIDNume>(reslogin.Result);
-                                Constants.UserData.UserID = getLogResult2.ID;
-                                Constants.UserData.UserName = getLogResult2.Nume;
+                                var rezultatLogin = JsonConvert.DeserializeObject<ResultIDNume>(reslogin.Result);
+                                Constants.UserData.UserID = rezultatLogin.ID;
+                                Constants.UserData.UserName = rezultatLogin.Nume;
                                 Constants.UserData.Tip = 1;
                                 await Task.Run(async() => {
                                     Constants.ListLocalitati = await App.dbLocal.GetLocalitati();

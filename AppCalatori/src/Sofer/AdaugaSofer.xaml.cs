@@ -84,7 +84,7 @@ namespace AppCalatori.Sofer
         {      
             try
             {
-                string _codBareMan = null;
+                string cnpIntrodus = null;
                 // This fetches the location off the UI thread. A failure only warns the user; the
                 // driver is still added, without coordinates.
                 await Task.Run(async () =>
@@ -95,25 +95,25 @@ namespace AppCalatori.Sofer
                                                              Resx.AppResources.CannotSabeStatusNoLocation, "OK");
                     }
                 });
-                _codBareMan = await DisplayPromptAsync(Resx.AppResources.CNPDriver, Resx.AppResources.EnterCNPDriver,
+                cnpIntrodus = await DisplayPromptAsync(Resx.AppResources.CNPDriver, Resx.AppResources.EnterCNPDriver,
                                                                                "OK",
                                                                                "Cancel",
                                                                                null,
                                                                                13,
                                                                                Keyboard.Numeric, "");
                 // Cancel or an empty entry ends here silently, without an error alert.
-                if (string.IsNullOrEmpty(_codBareMan))
+                if (string.IsNullOrEmpty(cnpIntrodus))
                 {
                     return;
                 }
                 // The prompt caps input at 13 characters, so this check lets through only entries
                 // of exactly 13 characters.
-                if (_codBareMan.Length < 13)
+                if (cnpIntrodus.Length < 13)
                 {
                     await DisplayAlert(Resx.AppResources.Error, Resx.AppResources.InvalidValue, "OK");
                     return;
                 }
-                await CheckSofer(_codBareMan);
+                await CheckSofer(cnpIntrodus);
             }
             catch
             {
@@ -217,7 +217,7 @@ namespace AppCalatori.Sofer
                 // The filter can only be applied once the list has a data source.
                 if (listSoferi.DataSource != null)
                 {
-                    listSoferi.DataSource.Filter = FilterContacts;
+                    listSoferi.DataSource.Filter = FiltreazaLista;
                     listSoferi.DataSource.RefreshFilter();
                 }
             }
@@ -225,19 +225,19 @@ namespace AppCalatori.Sofer
             {
             }
         }
-        private bool FilterContacts(object obj)
+        private bool FiltreazaLista(object obj)
         {
             // With no search text, every driver is shown.
             if (entrySearch.Text == null)
                 return true;
 
-            var tripInfo = obj as Soferi;
+            var soferFiltrat = obj as Soferi;
 
             // Matching is case-insensitive on the CNP or the name. A missing name is treated as
             // empty text so that it does not throw.
-            if (tripInfo.CNP.ToString().ToLower().Contains(entrySearch.Text.ToLower())
+            if (soferFiltrat.CNP.ToString().ToLower().Contains(entrySearch.Text.ToLower())
                 ||
-                (tripInfo.Nume ?? string.Empty).ToLower().Contains(entrySearch.Text.ToLower()))
+                (soferFiltrat.Nume ?? string.Empty).ToLower().Contains(entrySearch.Text.ToLower()))
                 return true;
             else
                 return false;

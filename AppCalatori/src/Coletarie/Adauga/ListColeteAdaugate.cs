@@ -399,7 +399,7 @@ namespace AppCalatori.Coletarie.Adauga
                 {
                     // Setting the filter and refreshing applies the search to the current
                     // DataSource; this is skipped until the list is bound.
-                    listData.DataSource.Filter = FilterContacts;
+                    listData.DataSource.Filter = FiltreazaLista;
                     listData.DataSource.RefreshFilter();
                 }
             }
@@ -419,7 +419,7 @@ namespace AppCalatori.Coletarie.Adauga
         /// text appears in any of the listed fields; county and town may be null (optional) and then
         /// read as empty.
         /// </summary>
-        private bool FilterContacts(object obj)
+        private bool FiltreazaLista(object obj)
         {
             if (entryComanda.Text == null)
                 return true;
