@@ -237,7 +237,7 @@ namespace AppCalatori.Coletarie
                 // notcompleted, and the method returns false after the user closes the alert.
                 if (listaCampuriLipsa.Count() > 0)
                 {
-                    string numeleLipsa = AppResources.Fields + " ";
+                    string mesajCampuriLipsa = AppResources.Fields + " ";
                     int i = 0;
                     while (i < listaCampuriLipsa.Count())
                     {
@@ -245,19 +245,19 @@ namespace AppCalatori.Coletarie
                         // stray separator.
                         if(i == listaCampuriLipsa.Count()-1)
                         {
-                            numeleLipsa += listaCampuriLipsa[i];
+                            mesajCampuriLipsa += listaCampuriLipsa[i];
                         }
                         else
                         {
-                            numeleLipsa += listaCampuriLipsa[i] + ", ";
+                            mesajCampuriLipsa += listaCampuriLipsa[i] + ", ";
                         }
                         
                         i++;
                     }
-                    numeleLipsa += " " + AppResources.notcompleted;
+                    mesajCampuriLipsa += " " + AppResources.notcompleted;
                     // This awaits the alert, so the false result reaches the caller only after the
                     // user dismisses it.
-                    await DisplayAlert(AppResources.Error, numeleLipsa, "OK");
+                    await DisplayAlert(AppResources.Error, mesajCampuriLipsa, "OK");
                     return false;
                 }
 

@@ -406,9 +406,9 @@ namespace AppCalatori.Coletarie
 
                 // Queried again so the "all sent" alert appears only when nothing is left over.
                 // When records remain, the page just hides the loader without a message.
-                var dataInServer = await App.databaseLocal.GetDateColeteNotServer(isIntrare);
+                var dateNetrimise = await App.databaseLocal.GetDateColeteNotServer(isIntrare);
 
-                if (dataInServer.Count == 0)
+                if (dateNetrimise.Count == 0)
                 {
                     await DisplayAlert(AppResources.DataInServer, AppResources.AllDataSendServer, "Ok");
                     UserDialogs.Instance.HideLoading();

@@ -314,7 +314,7 @@ namespace AppCalatori.Coletarie.Adauga
                                         // The prompt has a Cancel button, but a cancelled or empty
                                         // answer does not parse to a positive number, so the same
                                         // piece is asked again.
-                                        var greutateColet = await UserDialogs.Instance.PromptAsync(new PromptConfig()
+                                        var raspunsGreutate = await UserDialogs.Instance.PromptAsync(new PromptConfig()
                                         {
                                             Title = Resx.AppResources.SetQuantity,
                                             Message = Resx.AppResources.PleaseQuantity + " - " + createSave.Tip + " " + (i + 1),
@@ -322,15 +322,15 @@ namespace AppCalatori.Coletarie.Adauga
                                             InputType = InputType.Number,
                                             OkText = "Ok"
                                         });
-                                        var greutateD = 0.0;
-                                        double.TryParse(greutateColet.Text.ToString(), out greutateD);
-                                        if (greutateD > 0.0)
+                                        var greutatePiesa = 0.0;
+                                        double.TryParse(raspunsGreutate.Text.ToString(), out greutatePiesa);
+                                        if (greutatePiesa > 0.0)
                                         {
-                                            greutateFinala.Add(greutateD);
+                                            greutateFinala.Add(greutatePiesa);
                                             // Builds a readable list across pieces. For example,
                                             // weights 2.5 and 3 append "[1]: 2.5 [2]: 3 " to
                                             // whatever text was already there.
-                                            createSave.TextGreutate = createSave.TextGreutate + "[" + (i + 1) + "]: " + greutateD + " ";
+                                            createSave.TextGreutate = createSave.TextGreutate + "[" + (i + 1) + "]: " + greutatePiesa + " ";
                                         }
                                         else
                                         {
@@ -383,13 +383,13 @@ namespace AppCalatori.Coletarie.Adauga
                                 {
                                     // On success the body carries the new waybill ID, which is
                                     // used to fetch the full waybill info.
-                                    var getResultIdString = Newtonsoft.Json.JsonConvert.DeserializeObject<ResultID>(postDataResult.Result);
+                                    var rezultatId = Newtonsoft.Json.JsonConvert.DeserializeObject<ResultID>(postDataResult.Result);
                                     // The waybill exists on the server from here on, so its ID is kept
                                     // at once and a failure below cannot lead to posting it again.
-                                    createSave.ID = getResultIdString.ID;
-                                    var parametersAWB = "id=" + getResultIdString.ID;
-                                    var selectedAWB = APIAlritec.MethodGet("getawbinfo", parametersAWB);
-                                    this.barcodeInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWBInfo>(selectedAWB.Result);
+                                    createSave.ID = rezultatId.ID;
+                                    var parametersAWB = "id=" + rezultatId.ID;
+                                    var rezultatAwbInfo = APIAlritec.MethodGet("getawbinfo", parametersAWB);
+                                    this.barcodeInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWBInfo>(rezultatAwbInfo.Result);
                                     // Coduribara is itself a JSON array encoded as a string, so it
                                     // is deserialized a second time. Only the first barcode is
                                     // kept on the parcel.
@@ -441,14 +441,14 @@ namespace AppCalatori.Coletarie.Adauga
                                         }
                                         // Matching by GUID replaces an existing entry for the same
                                         // parcel instead of adding a duplicate.
-                                        var selectAWB = Constants.ObservableSaveAddColet.Where(c => c.GUID == createSave.GUID).FirstOrDefault();
-                                        if (selectAWB == null)
+                                        var coletExistent = Constants.ObservableSaveAddColet.Where(c => c.GUID == createSave.GUID).FirstOrDefault();
+                                        if (coletExistent == null)
                                         {
                                             Constants.ObservableSaveAddColet.Add(createSave);
                                         }
                                         else
                                         {
-                                            Constants.ObservableSaveAddColet[Constants.ObservableSaveAddColet.IndexOf(selectAWB)] = createSave;
+                                            Constants.ObservableSaveAddColet[Constants.ObservableSaveAddColet.IndexOf(coletExistent)] = createSave;
                                         }
                                         // The dialog returns true for the Print button, so
                                         // printing starts only when the user asks for it.
@@ -497,7 +497,7 @@ namespace AppCalatori.Coletarie.Adauga
                     }
                     else
                     {
-                        string printerString = null;
+                        string caleZPL = null;
                         UserDialogs.Instance.ShowLoading(Resx.AppResources.PrintingTicket);
                         // The printer type is chosen from its Bluetooth name: names containing
                         // "ZE" get ZPL through the Zebra SDK, and names containing "BTSPP" use the
@@ -512,8 +512,8 @@ namespace AppCalatori.Coletarie.Adauga
                                 var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
                                 // The label is built for the control language the connected printer
                                 // reports.
-                                printerString = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
-                                printer.SendFileContents(printerString);
+                                caleZPL = await FunctionHelper.CreateAWBZPL(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
+                                printer.SendFileContents(caleZPL);
                             }
                             finally
                             {
@@ -573,7 +573,7 @@ namespace AppCalatori.Coletarie.Adauga
                         }
                         else
                         {
-                            string printerString = null;
+                            string caleZPL = null;
                             UserDialogs.Instance.ShowLoading(Resx.AppResources.PrintingTicket);
                             // In the receipt path, every name without "ZE" is treated as a BTSPP
                             // printer.
@@ -587,8 +587,8 @@ namespace AppCalatori.Coletarie.Adauga
                                 try
                                 {
                                     var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connectionBluetooth);
-                                    printerString = await FunctionHelper.CreateZPLChitanta(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
-                                    printer.SendFileContents(printerString);
+                                    caleZPL = await FunctionHelper.CreateZPLChitanta(printer.PrinterControlLanguage, this.barcodeInfo, createSave);
+                                    printer.SendFileContents(caleZPL);
                                 }
                                 finally
                                 {

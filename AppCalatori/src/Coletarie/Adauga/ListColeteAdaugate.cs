@@ -146,28 +146,28 @@ namespace AppCalatori.Coletarie.Adauga
                     // Row cursor in printer dots, starting 23 dots below the header separator
                     // drawn at y=68. Each parcel uses three lines of 24 dots, so with two parcels
                     // the cursor reaches 91 + 6*24 = 235 before the step back.
-                    int hSq = 23 + 68;
+                    int pozitieY = 23 + 68;
                     for (int i = 0; i < Constants.ObservableSaveAddColet.Count(); i++)
                     {
                         // One local database query per parcel; the printed weight is the sum of
                         // all weight rows for that parcel, and a parcel with no rows prints 0 kg.
-                        List<GreutateAWB> giList = await App.databaseLocal.GetGrutatiByColet(Constants.ObservableSaveAddColet[i].ID);
+                        List<GreutateAWB> greutatiColet = await App.databaseLocal.GetGrutatiByColet(Constants.ObservableSaveAddColet[i].ID);
 
-                        tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FD** Continut: " + Constants.ObservableSaveAddColet[i].Continut + "^FS";
+                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD** Continut: " + Constants.ObservableSaveAddColet[i].Continut + "^FS";
 
-                        hSq += 24;
-                        tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FDGreutate: " + giList.Sum(rs => rs.Cantitate).ToString() + " kg \\AF Buc: " + Constants.ObservableSaveAddColet[i].Bucati + "^FS";
+                        pozitieY += 24;
+                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + greutatiColet.Sum(rs => rs.Cantitate).ToString() + " kg \\AF Buc: " + Constants.ObservableSaveAddColet[i].Bucati + "^FS";
 
-                        hSq += 24;
-                        tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FDPret: " + Constants.ObservableSaveAddColet[i].Suma + " " + Constants.ObservableSaveAddColet[i].Moneda + "^FS";
-                        hSq += 24;
+                        pozitieY += 24;
+                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDPret: " + Constants.ObservableSaveAddColet[i].Suma + " " + Constants.ObservableSaveAddColet[i].Moneda + "^FS";
+                        pozitieY += 24;
 
                         try
                         {
                             // Weight and piece totals take every parcel, but the sums only count
                             // "LEI" and "EUR" exactly; a parcel in any other currency is printed
                             // in its own row yet is left out of both money totals.
-                            total[0] += giList.Sum(rs => rs.Cantitate);
+                            total[0] += greutatiColet.Sum(rs => rs.Cantitate);
                             total[1] += Constants.ObservableSaveAddColet[i].Bucati;
                             if (Constants.ObservableSaveAddColet[i].Moneda == "LEI")
                             {
@@ -185,30 +185,30 @@ namespace AppCalatori.Coletarie.Adauga
                     // The loop adds 24 after the last parcel's price line; this takes that step
                     // back so the separator sits just under the last row instead of a full line
                     // lower.
-                    hSq -= 24;
+                    pozitieY -= 24;
 
-                    hSq += 4;
-                    tmpHeader += "^FO20," + hSq + "^GB360,0,1^FS";
+                    pozitieY += 4;
+                    tmpHeader += "^FO20," + pozitieY + "^GB360,0,1^FS";
 
-                    hSq += 24;
-                    tmpHeader += "^FT171," + hSq + "^A0N,20,19^FB57,1,0,C^FH\\^FDTOTAL ^FS";
+                    pozitieY += 24;
+                    tmpHeader += "^FT171," + pozitieY + "^A0N,20,19^FB57,1,0,C^FH\\^FDTOTAL ^FS";
 
-                    hSq += 24;
-                    tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FDGreutate: " + (total[0]).ToString() + " kg \\AF Buc:" + (total[1]).ToString() + "^FS";
+                    pozitieY += 24;
+                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + (total[0]).ToString() + " kg \\AF Buc:" + (total[1]).ToString() + "^FS";
 
-                    hSq += 24;
-                    tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FD" + (total[3]) + " EURO " + (total[2]) + " LEI^FS";
+                    pozitieY += 24;
+                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD" + (total[3]) + " EURO " + (total[2]) + " LEI^FS";
 
-                    hSq += 24;
-                    tmpHeader += "^FT20," + hSq + "^A0N,20,19^FH\\^FDData si ora: " + DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "^FS";
+                    pozitieY += 24;
+                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDData si ora: " + DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "^FS";
 
                     tmpHeader += " ^ PQ1,0,1,Y^XZ";
 
                     // The label is written as UTF-8 while ^FH marks backslash hex escapes in field
                     // data, so a field value containing a backslash is read by the printer as an
                     // escape.
-                    var _byte = System.Text.Encoding.UTF8.GetBytes(tmpHeader);
-                    tempFileStream.Write(_byte, 0, _byte.Length);
+                    var octeti = System.Text.Encoding.UTF8.GetBytes(tmpHeader);
+                    tempFileStream.Write(octeti, 0, octeti.Length);
                     tempFileStream.Flush();
                 }
 
@@ -425,25 +425,25 @@ namespace AppCalatori.Coletarie.Adauga
                 return true;
             else
             {
-                var contacts = obj as SaveAddColet;
-                if ((contacts.ID.ToString().ToLower().Contains((entryComanda.Text.ToLower()))
-                    || (contacts.GUID.ToString().ToLower().Contains((entryComanda.Text.ToLower())))
-                    || (contacts.Nume.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.NumeDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Telefon.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.TelefonDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Tara.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.TaraDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || ((contacts.Judet ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || ((contacts.JudetDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || ((contacts.Oras ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || ((contacts.OrasDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Adresa.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.AdresaDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Continut.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Tip.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
-                    || (contacts.Moneda.ToString().ToLower().Contains(entryComanda.Text.ToLower())))
-                    || (contacts.Barcode.ToString().ToLower().Contains(entryComanda.Text.ToLower())))
+                var coletFiltrat = obj as SaveAddColet;
+                if ((coletFiltrat.ID.ToString().ToLower().Contains((entryComanda.Text.ToLower()))
+                    || (coletFiltrat.GUID.ToString().ToLower().Contains((entryComanda.Text.ToLower())))
+                    || (coletFiltrat.Nume.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.NumeDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Telefon.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.TelefonDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Tara.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.TaraDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((coletFiltrat.Judet ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((coletFiltrat.JudetDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((coletFiltrat.Oras ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || ((coletFiltrat.OrasDestinatar ?? "").ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Adresa.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.AdresaDestinatar.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Continut.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Tip.ToString().ToLower().Contains(entryComanda.Text.ToLower()))
+                    || (coletFiltrat.Moneda.ToString().ToLower().Contains(entryComanda.Text.ToLower())))
+                    || (coletFiltrat.Barcode.ToString().ToLower().Contains(entryComanda.Text.ToLower())))
                     return true;
                 else
                     return false;
