@@ -482,7 +482,7 @@ namespace AppCalatori.Helpers
                 using (var tempFileStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Create))
                 {
                     const string labelWidth = "400";
-                    var tmpHeader = "";
+                    var textZPL = "";
                     var grutateBuc = await App.databaseLocal.GetGrutatiByColet(createSave.ID);
                     for (int i = 0; i < barcodeList.CoduribaraFix.Count(); i++)
                     {
@@ -490,25 +490,25 @@ namespace AppCalatori.Helpers
                         {
                             // Each label is a full ^XA…^XZ block appended to one string. The
                             // printer treats the file as consecutive separate labels.
-                            tmpHeader += "^XA";
-                            tmpHeader += "^MMT";
-                            tmpHeader += "^PW" + labelWidth;
-                            tmpHeader += "^LL0959";
-                            tmpHeader += "^LS0";
+                            textZPL += "^XA";
+                            textZPL += "^MMT";
+                            textZPL += "^PW" + labelWidth;
+                            textZPL += "^LL0959";
+                            textZPL += "^LS0";
 
-                            tmpHeader += "^FT20,158^A0N,25,24^FH\\^FD" + createSave.Firma + "^FS";
-                            tmpHeader += "^FT20,189^A0N,25,24^FH\\^FDValoare: " + barcodeList.Suma + barcodeList.Monedaplata + "^FS";
-                            tmpHeader += "^BY3,3,65^FT48,96^BCN,,Y,N";
+                            textZPL += "^FT20,158^A0N,25,24^FH\\^FD" + createSave.Firma + "^FS";
+                            textZPL += "^FT20,189^A0N,25,24^FH\\^FDValoare: " + barcodeList.Suma + barcodeList.Monedaplata + "^FS";
+                            textZPL += "^BY3,3,65^FT48,96^BCN,,Y,N";
                             // ">;" starts the Code 128 barcode in subset C, which encodes digits
                             // in pairs. The code is expected to be numeric.
-                            tmpHeader += "^FD>;" + barcodeList.CoduribaraFix[i] + "^FS";
+                            textZPL += "^FD>;" + barcodeList.CoduribaraFix[i] + "^FS";
 
-                            tmpHeader += "^FT144,228^A0N,28,28^FB112,1,0,C^FH\\^FDExpeditor^FS";
-                            tmpHeader += "^FT20,257^A0N,25,24^FH\\^FDNume: " + createSave.Nume + "^FS";
-                            tmpHeader += "^FT20,288^A0N,25,24^FH\\^FDTelefon: " + createSave.Telefon + "^FS";
-                            tmpHeader += "^FT20,318^A0N,25,24^FH\\^FDTara: " + createSave.Tara + "^FS";
-                            tmpHeader += "^FT20,348^A0N,25,24^FH\\^FDJudet: " + createSave.Judet + "^FS";
-                            tmpHeader += "^FT20,378^A0N,25,24^FH\\^FDOras: " + createSave.Oras + "^FS";
+                            textZPL += "^FT144,228^A0N,28,28^FB112,1,0,C^FH\\^FDExpeditor^FS";
+                            textZPL += "^FT20,257^A0N,25,24^FH\\^FDNume: " + createSave.Nume + "^FS";
+                            textZPL += "^FT20,288^A0N,25,24^FH\\^FDTelefon: " + createSave.Telefon + "^FS";
+                            textZPL += "^FT20,318^A0N,25,24^FH\\^FDTara: " + createSave.Tara + "^FS";
+                            textZPL += "^FT20,348^A0N,25,24^FH\\^FDJudet: " + createSave.Judet + "^FS";
+                            textZPL += "^FT20,378^A0N,25,24^FH\\^FDOras: " + createSave.Oras + "^FS";
 
                             if (!string.IsNullOrEmpty(createSave.Adresa))
                             {
@@ -516,50 +516,50 @@ namespace AppCalatori.Helpers
                                 // y 408 and 439. Shorter ones use only the first line.
                                 if (createSave.Adresa.Length > 30)
                                 {
-                                    tmpHeader += "^FT20,408^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
-                                    tmpHeader += "^FT20,439^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
+                                    textZPL += "^FT20,408^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
+                                    textZPL += "^FT20,439^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
                                 }
                                 else
                                 {
-                                    tmpHeader += "^FT20,408^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa + "^FS";
+                                    textZPL += "^FT20,408^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa + "^FS";
                                 }
                             }
-                            tmpHeader += "^FO20,200^GB360,0,1^FS";
+                            textZPL += "^FO20,200^GB360,0,1^FS";
 
-                            tmpHeader += "^FT140,478^A0N,28,28^FB120,1,0,C^FH\\^FDDestinatar^FS";
-                            tmpHeader += "^FT20,507^A0N,25,24^FH\\^FDNume: " + createSave.NumeDestinatar + "^FS";
-                            tmpHeader += "^FT20,538^A0N,25,24^FH\\^FDTelefon: " + createSave.TelefonDestinatar + "^FS";
-                            tmpHeader += "^FT20,569^A0N,25,24^FH\\^FDTara: " + createSave.TaraDestinatar + "^FS";
-                            tmpHeader += "^FT20,600^A0N,25,24^FH\\^FDJudet: " + createSave.JudetDestinatar + "^FS";
-                            tmpHeader += "^FT20,633^A0N,26,24^FH\\^FDOras: " + createSave.OrasDestinatar + "^FS";
+                            textZPL += "^FT140,478^A0N,28,28^FB120,1,0,C^FH\\^FDDestinatar^FS";
+                            textZPL += "^FT20,507^A0N,25,24^FH\\^FDNume: " + createSave.NumeDestinatar + "^FS";
+                            textZPL += "^FT20,538^A0N,25,24^FH\\^FDTelefon: " + createSave.TelefonDestinatar + "^FS";
+                            textZPL += "^FT20,569^A0N,25,24^FH\\^FDTara: " + createSave.TaraDestinatar + "^FS";
+                            textZPL += "^FT20,600^A0N,25,24^FH\\^FDJudet: " + createSave.JudetDestinatar + "^FS";
+                            textZPL += "^FT20,633^A0N,26,24^FH\\^FDOras: " + createSave.OrasDestinatar + "^FS";
 
                             if (!string.IsNullOrEmpty(createSave.AdresaDestinatar))
                             {
                                 if (createSave.AdresaDestinatar.Length > 30)
                                 {
-                                    tmpHeader += "^FT20,664^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
-                                    tmpHeader += "^FT20,695^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
+                                    textZPL += "^FT20,664^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
+                                    textZPL += "^FT20,695^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
                                 }
                                 else
                                 {
-                                    tmpHeader += "^FT20,664^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar + "^FS";
+                                    textZPL += "^FT20,664^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar + "^FS";
                                 }
                             }
-                            tmpHeader += "^FO20,447^GB360,0,1^FS";
+                            textZPL += "^FO20,447^GB360,0,1^FS";
 
-                            tmpHeader += "^FO20,703^GB360,0,1^FS";
+                            textZPL += "^FO20,703^GB360,0,1^FS";
 
-                            tmpHeader += "^FT162,732^A0N,28,28^FB77,1,0,C^FH\\^FDDetalii^FS";
-                            tmpHeader += "^FT20,752^A0N,25,24^FH\\^FDContinut: " + createSave.Continut + "^FS";
-                            tmpHeader += "^FT20,783^A0N,25,24^FH\\^FDTip: " + createSave.Tip + "^FS";
-                            tmpHeader += "^FT20,814^A0N,25,24^FH\\^FDBucati: " + createSave.Bucati.ToString() + "^FS";
-                            tmpHeader += "^FT20,845^A0N,25,24^FH\\^FDGreutate: " + grutateBuc[i].Cantitate.ToString() + " kg^FS";
+                            textZPL += "^FT162,732^A0N,28,28^FB77,1,0,C^FH\\^FDDetalii^FS";
+                            textZPL += "^FT20,752^A0N,25,24^FH\\^FDContinut: " + createSave.Continut + "^FS";
+                            textZPL += "^FT20,783^A0N,25,24^FH\\^FDTip: " + createSave.Tip + "^FS";
+                            textZPL += "^FT20,814^A0N,25,24^FH\\^FDBucati: " + createSave.Bucati.ToString() + "^FS";
+                            textZPL += "^FT20,845^A0N,25,24^FH\\^FDGreutate: " + grutateBuc[i].Cantitate.ToString() + " kg^FS";
                             // Repeats the same barcode at the bottom of the label, so it can be
                             // scanned from either end.
-                            tmpHeader += "^BY3,3,65^FT48,924^BCN,,Y,N";
-                            tmpHeader += "^FD>;" + barcodeList.CoduribaraFix[i] + "^FS";
+                            textZPL += "^BY3,3,65^FT48,924^BCN,,Y,N";
+                            textZPL += "^FD>;" + barcodeList.CoduribaraFix[i] + "^FS";
                             // ^PQ1 prints one copy of this label.
-                            tmpHeader += "^PQ1,0,1,Y^XZ";
+                            textZPL += "^PQ1,0,1,Y^XZ";
                         }
                         catch
                         {
@@ -568,7 +568,7 @@ namespace AppCalatori.Helpers
                     }
                     // The whole ZPL text is encoded as UTF-8 before writing, so non-ASCII
                     // characters in names and addresses pass through as multi-byte sequences.
-                    var octetiZPL = Encoding.UTF8.GetBytes(tmpHeader);
+                    var octetiZPL = Encoding.UTF8.GetBytes(textZPL);
                     tempFileStream.Write(octetiZPL, 0, octetiZPL.Length);
                     tempFileStream.Flush();
                 }
@@ -594,13 +594,13 @@ namespace AppCalatori.Helpers
                 using (var tempFileStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Create))
                 {
                     const string labelWidth = "400";
-                    var tmpHeader = "";
+                    var textZPL = "";
                     var grutateBuc = await App.databaseLocal.GetGrutatiByColet(createSave.ID);
                     try
                     {
-                        tmpHeader += "^XA";
-                        tmpHeader += "^MMT";
-                        tmpHeader += "^PW" + labelWidth;
+                        textZPL += "^XA";
+                        textZPL += "^MMT";
+                        textZPL += "^PW" + labelWidth;
 
                         // Label length grows with the AWB list printed at the bottom. With one
                         // code it stays 1039 dots. With more, it adds 22 per code, so three codes
@@ -610,105 +610,105 @@ namespace AppCalatori.Helpers
                         {
                             offset += barcodeList.CoduribaraFix.Count() * 22;
                         }
-                        tmpHeader += "^LL" + offset.ToString();
-                        tmpHeader += "^LS0";
+                        textZPL += "^LL" + offset.ToString();
+                        textZPL += "^LS0";
 
-                        tmpHeader += "^FT16,80^A0N,25,24^FH\\^FD" + createSave.Firma + "^FS";
-                        tmpHeader += "^FT147,49^A0N,28,28^FH\\^FDCHITANA^FS";
-                        tmpHeader += "^FT16,111^A0N,25,24^FH\\^FDSerie: " + barcodeList.Serie + " ^FS";
-                        tmpHeader += "^FT16,143^A0N,25,24^FH\\^FDNumar: " + barcodeList.Chitanta + " ^FS";
-                        tmpHeader += "^FT17,175^A0N,25,24^FH\\^FDValoare: " + barcodeList.Suma + " " + barcodeList.Monedaplata + " ^FS";
+                        textZPL += "^FT16,80^A0N,25,24^FH\\^FD" + createSave.Firma + "^FS";
+                        textZPL += "^FT147,49^A0N,28,28^FH\\^FDCHITANA^FS";
+                        textZPL += "^FT16,111^A0N,25,24^FH\\^FDSerie: " + barcodeList.Serie + " ^FS";
+                        textZPL += "^FT16,143^A0N,25,24^FH\\^FDNumar: " + barcodeList.Chitanta + " ^FS";
+                        textZPL += "^FT17,175^A0N,25,24^FH\\^FDValoare: " + barcodeList.Suma + " " + barcodeList.Monedaplata + " ^FS";
 
-                        tmpHeader += "^FO20,182^GB360,0,2^FS";
+                        textZPL += "^FO20,182^GB360,0,2^FS";
 
 
-                        tmpHeader += "^FT140,470^A0N,28,28^FB120,1,0,C^FH\\^FDDestinatar^FS";
-                        tmpHeader += "^FT20,501^A0N,25,24^FH\\^FDNume: " + createSave.NumeDestinatar + " ^FS";
-                        tmpHeader += "^FT20,531^A0N,25,24^FH\\^FDTelefon: " + createSave.TelefonDestinatar + " ^FS";
-                        tmpHeader += "^FT20,562^A0N,25,24^FH\\^FDTara: " + createSave.TaraDestinatar + " ^FS";
-                        tmpHeader += "^FT20,593^A0N,25,24^FH\\^FDJudet: " + createSave.JudetDestinatar + " ^FS";
-                        tmpHeader += "^FT20,624^A0N,25,24^FH\\^FDOras: " + createSave.OrasDestinatar + " ^FS";
+                        textZPL += "^FT140,470^A0N,28,28^FB120,1,0,C^FH\\^FDDestinatar^FS";
+                        textZPL += "^FT20,501^A0N,25,24^FH\\^FDNume: " + createSave.NumeDestinatar + " ^FS";
+                        textZPL += "^FT20,531^A0N,25,24^FH\\^FDTelefon: " + createSave.TelefonDestinatar + " ^FS";
+                        textZPL += "^FT20,562^A0N,25,24^FH\\^FDTara: " + createSave.TaraDestinatar + " ^FS";
+                        textZPL += "^FT20,593^A0N,25,24^FH\\^FDJudet: " + createSave.JudetDestinatar + " ^FS";
+                        textZPL += "^FT20,624^A0N,25,24^FH\\^FDOras: " + createSave.OrasDestinatar + " ^FS";
                         if (!string.IsNullOrEmpty(createSave.AdresaDestinatar))
                         {
                             if (createSave.AdresaDestinatar.Length > 30)
                             {
-                                tmpHeader += "^FT20,654^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
-                                tmpHeader += "^FT20,685^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
+                                textZPL += "^FT20,654^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar.Substring(0, 30).ToString() + "^FS";
+                                textZPL += "^FT20,685^A0N,25,24^FH\\^FD" + createSave.AdresaDestinatar.Substring(30, createSave.AdresaDestinatar.Length - 30).ToString() + "^FS";
                             }
                             else
                             {
-                                tmpHeader += "^FT20,654^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar + "^FS";
+                                textZPL += "^FT20,654^A0N,25,24^FH\\^FDAdresa: " + createSave.AdresaDestinatar + "^FS";
                             }
                         }
 
-                        tmpHeader += "^FT144,215^A0N,28,28^FB112,1,0,C^FH\\^FDExpeditor^FS";
-                        tmpHeader += "^FT20,246^A0N,25,24^FH\\^FDNume: " + createSave.Nume + " ^FS";
-                        tmpHeader += "^FT20,277^A0N,25,24^FH\\^FDTelefon: " + createSave.Telefon + " ^FS";
-                        tmpHeader += "^FT20,308^A0N,25,24^FH\\^FDTara: " + createSave.Tara + " ^FS";
-                        tmpHeader += "^FT20,339^A0N,25,24^FH\\^FDJudet: " + createSave.Judet + " ^FS";
-                        tmpHeader += "^FT20,370^A0N,25,24^FH\\^FDOras: " + createSave.Oras + " ^FS";
+                        textZPL += "^FT144,215^A0N,28,28^FB112,1,0,C^FH\\^FDExpeditor^FS";
+                        textZPL += "^FT20,246^A0N,25,24^FH\\^FDNume: " + createSave.Nume + " ^FS";
+                        textZPL += "^FT20,277^A0N,25,24^FH\\^FDTelefon: " + createSave.Telefon + " ^FS";
+                        textZPL += "^FT20,308^A0N,25,24^FH\\^FDTara: " + createSave.Tara + " ^FS";
+                        textZPL += "^FT20,339^A0N,25,24^FH\\^FDJudet: " + createSave.Judet + " ^FS";
+                        textZPL += "^FT20,370^A0N,25,24^FH\\^FDOras: " + createSave.Oras + " ^FS";
                         if (!string.IsNullOrEmpty(createSave.Adresa))
                         {
                             if (createSave.Adresa.Length > 30)
                             {
-                                tmpHeader += "^FT20,401^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
-                                tmpHeader += "^FT20,432^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
+                                textZPL += "^FT20,401^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa.Substring(0, 30).ToString() + "^FS";
+                                textZPL += "^FT20,432^A0N,25,24^FH\\^FD" + createSave.Adresa.Substring(30, createSave.Adresa.Length - 30).ToString() + "^FS";
                             }
                             else
                             {
-                                tmpHeader += "^FT20,401^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa + "^FS";
+                                textZPL += "^FT20,401^A0N,25,24^FH\\^FDAdresa: " + createSave.Adresa + "^FS";
                             }
                         }
-                        tmpHeader += "^FO20,439^GB360,0,2^FS";
+                        textZPL += "^FO20,439^GB360,0,2^FS";
 
-                        tmpHeader += "^FO20,693^GB360,0,2^FS";
+                        textZPL += "^FO20,693^GB360,0,2^FS";
 
 
-                        tmpHeader += "^FT161,723^A0N,28,28^FB77,1,0,C^FH\\^FDDetalii^FS";
-                        tmpHeader += "^FT20,754^A0N,25,24^FH\\^FDContinut: " + createSave.Continut + "^FS";
-                        tmpHeader += "^FT20,784^A0N,25,24^FH\\^FDTip: " + createSave.Tip + "^FS";
-                        tmpHeader += "^FT20,813^A0N,25,24^FH\\^FDBucati:  " + createSave.Bucati.ToString() + " ^FS";
+                        textZPL += "^FT161,723^A0N,28,28^FB77,1,0,C^FH\\^FDDetalii^FS";
+                        textZPL += "^FT20,754^A0N,25,24^FH\\^FDContinut: " + createSave.Continut + "^FS";
+                        textZPL += "^FT20,784^A0N,25,24^FH\\^FDTip: " + createSave.Tip + "^FS";
+                        textZPL += "^FT20,813^A0N,25,24^FH\\^FDBucati:  " + createSave.Bucati.ToString() + " ^FS";
 
                         // Builds one "Greutate:" text field that lists each piece as "n: weight".
                         // Pieces are separated by ", ", and the list ends with a single "kg", for
                         // example "1: 2, 2: 3.5 kg".
-                        tmpHeader += "^FT20,843^A0N,25,24^FH\\^FDGreutate:";
+                        textZPL += "^FT20,843^A0N,25,24^FH\\^FDGreutate:";
                         for (int i = 0; i < barcodeList.CoduribaraFix.Count(); i++)
                         {
                             if (i != barcodeList.CoduribaraFix.Count() - 1)
                             {
-                                tmpHeader += (i + 1).ToString() + ": " + grutateBuc[i].Cantitate.ToString() + ", ";
+                                textZPL += (i + 1).ToString() + ": " + grutateBuc[i].Cantitate.ToString() + ", ";
                             }
                             else
                             {
-                                tmpHeader += (i + 1).ToString() + ": " + grutateBuc[i].Cantitate.ToString() + " ";
+                                textZPL += (i + 1).ToString() + ": " + grutateBuc[i].Cantitate.ToString() + " ";
                             }
                             // Wraps the weight list onto a new text field after the 4th piece (y
                             // 874) and after the 10th (y 905). This keeps each printed line inside
                             // the 400-dot width.
                             if (i == 3)
                             {
-                                tmpHeader += "^FS";
-                                tmpHeader += "^FT20,874^A0N,25,24^FH\\^FD";
+                                textZPL += "^FS";
+                                textZPL += "^FT20,874^A0N,25,24^FH\\^FD";
                             }
                             if (i == 9)
                             {
-                                tmpHeader += "^FS";
-                                tmpHeader += "^FT20,905^A0N,25,24^FH\\^FD";
+                                textZPL += "^FS";
+                                textZPL += "^FT20,905^A0N,25,24^FH\\^FD";
                             }
                         }
-                        tmpHeader += "kg^FS";
+                        textZPL += "kg^FS";
 
                         // AWB lines start at y = 931 and step down 25 dots each. Three codes print
                         // at 931, 956 and 981.
                         var offset2 = 931;
                         for (int i = 0; i < barcodeList.CoduribaraFix.Count(); i++)
                         {
-                            tmpHeader += "^FT16," + offset2.ToString() + "^A0N,25,24^FH\\^FDAWB " + (i + 1).ToString() + ": " + barcodeList.CoduribaraFix[i] + "/" + barcodeList.Data + "^FS";
+                            textZPL += "^FT16," + offset2.ToString() + "^A0N,25,24^FH\\^FDAWB " + (i + 1).ToString() + ": " + barcodeList.CoduribaraFix[i] + "/" + barcodeList.Data + "^FS";
                             offset2 = offset2 + 25;
                         }
 
-                        tmpHeader += "^PQ1,0,1,Y^XZ";
+                        textZPL += "^PQ1,0,1,Y^XZ";
                     }
                     catch
                     {
@@ -716,7 +716,7 @@ namespace AppCalatori.Helpers
                     }
              
 
-                    var octetiZPL = Encoding.UTF8.GetBytes(tmpHeader);
+                    var octetiZPL = Encoding.UTF8.GetBytes(textZPL);
                     tempFileStream.Write(octetiZPL, 0, octetiZPL.Length);
                     tempFileStream.Flush();
                 }

@@ -132,16 +132,16 @@ namespace AppCalatori.Coletarie.Adauga
                     // the EUR sum; the footer prints 3 before 2.
                     double[] total = new double[4];
 
-                    var tmpHeader = "";
+                    var textZPL = "";
 
-                    tmpHeader += "^XA";
-                    tmpHeader += "^MMT";
-                    tmpHeader += "^PW400";
-                    tmpHeader += "^LL0609";
-                    tmpHeader += "^LS0";
-                    tmpHeader += "^FT120,31^A0N,20,19^FB161,1,0,C^FH\\^FDRAPORT COLETARIE^FS";
-                    tmpHeader += "^FO20,68^GB360,0,1^FS";
-                    tmpHeader += "^FT151,53^A0N,20,19^FB98,1,0,C^FH\\^FD" + Constants.UserData.UserName + "^FS";
+                    textZPL += "^XA";
+                    textZPL += "^MMT";
+                    textZPL += "^PW400";
+                    textZPL += "^LL0609";
+                    textZPL += "^LS0";
+                    textZPL += "^FT120,31^A0N,20,19^FB161,1,0,C^FH\\^FDRAPORT COLETARIE^FS";
+                    textZPL += "^FO20,68^GB360,0,1^FS";
+                    textZPL += "^FT151,53^A0N,20,19^FB98,1,0,C^FH\\^FD" + Constants.UserData.UserName + "^FS";
 
                     // Row cursor in printer dots, starting 23 dots below the header separator
                     // drawn at y=68. Each parcel uses three lines of 24 dots, so with two parcels
@@ -153,13 +153,13 @@ namespace AppCalatori.Coletarie.Adauga
                         // all weight rows for that parcel, and a parcel with no rows prints 0 kg.
                         List<GreutateAWB> greutatiColet = await App.databaseLocal.GetGrutatiByColet(Constants.ObservableSaveAddColet[i].ID);
 
-                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD** Continut: " + Constants.ObservableSaveAddColet[i].Continut + "^FS";
+                        textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD** Continut: " + Constants.ObservableSaveAddColet[i].Continut + "^FS";
 
                         pozitieY += 24;
-                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + greutatiColet.Sum(rs => rs.Cantitate).ToString() + " kg \\AF Buc: " + Constants.ObservableSaveAddColet[i].Bucati + "^FS";
+                        textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + greutatiColet.Sum(rs => rs.Cantitate).ToString() + " kg \\AF Buc: " + Constants.ObservableSaveAddColet[i].Bucati + "^FS";
 
                         pozitieY += 24;
-                        tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDPret: " + Constants.ObservableSaveAddColet[i].Suma + " " + Constants.ObservableSaveAddColet[i].Moneda + "^FS";
+                        textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDPret: " + Constants.ObservableSaveAddColet[i].Suma + " " + Constants.ObservableSaveAddColet[i].Moneda + "^FS";
                         pozitieY += 24;
 
                         try
@@ -188,26 +188,26 @@ namespace AppCalatori.Coletarie.Adauga
                     pozitieY -= 24;
 
                     pozitieY += 4;
-                    tmpHeader += "^FO20," + pozitieY + "^GB360,0,1^FS";
+                    textZPL += "^FO20," + pozitieY + "^GB360,0,1^FS";
 
                     pozitieY += 24;
-                    tmpHeader += "^FT171," + pozitieY + "^A0N,20,19^FB57,1,0,C^FH\\^FDTOTAL ^FS";
+                    textZPL += "^FT171," + pozitieY + "^A0N,20,19^FB57,1,0,C^FH\\^FDTOTAL ^FS";
 
                     pozitieY += 24;
-                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + (total[0]).ToString() + " kg \\AF Buc:" + (total[1]).ToString() + "^FS";
+                    textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDGreutate: " + (total[0]).ToString() + " kg \\AF Buc:" + (total[1]).ToString() + "^FS";
 
                     pozitieY += 24;
-                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD" + (total[3]) + " EURO " + (total[2]) + " LEI^FS";
+                    textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FD" + (total[3]) + " EURO " + (total[2]) + " LEI^FS";
 
                     pozitieY += 24;
-                    tmpHeader += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDData si ora: " + DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "^FS";
+                    textZPL += "^FT20," + pozitieY + "^A0N,20,19^FH\\^FDData si ora: " + DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "^FS";
 
-                    tmpHeader += " ^ PQ1,0,1,Y^XZ";
+                    textZPL += " ^ PQ1,0,1,Y^XZ";
 
                     // The label is written as UTF-8 while ^FH marks backslash hex escapes in field
                     // data, so a field value containing a backslash is read by the printer as an
                     // escape.
-                    var octeti = System.Text.Encoding.UTF8.GetBytes(tmpHeader);
+                    var octeti = System.Text.Encoding.UTF8.GetBytes(textZPL);
                     tempFileStream.Write(octeti, 0, octeti.Length);
                     tempFileStream.Flush();
                 }
